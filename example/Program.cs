@@ -1,0 +1,26 @@
+using System;
+using System.IO;
+using System.Text;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+// The start: loads MainMenu, then runs one command a line from standard input (see Commands).
+static class Program
+{
+    static void Main()
+    {
+        Console.OutputEncoding = Encoding.UTF8;
+        string dir = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
+        if (!string.IsNullOrEmpty(dir)) { Directory.CreateDirectory(dir); Application.persistentDataPath = Path.GetFullPath(dir); }
+        Scenes.Register();
+        SceneManager.LoadScene("MainMenu");
+        Host.Frame();
+        Console.WriteLine(Commands.Usage);
+        string line;
+        while (!Application.quitRequested && (line = Console.ReadLine()) != null && line.Trim() != "quit")
+        {
+            Console.WriteLine("> " + line.Trim());
+            Commands.Run(line, Console.Out);
+        }
+    }
+}

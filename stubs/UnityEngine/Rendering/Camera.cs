@@ -1,0 +1,65 @@
+// Stand-in for Unity's Camera: not the engine; only what the game calls.
+using System;
+
+namespace UnityEngine
+{
+    public class Camera : Behaviour
+    {
+        public bool orthographic;
+        public float orthographicSize = 5f;
+        public float fieldOfView = 60f;
+        public float nearClipPlane = 0.3f;
+        public float farClipPlane = 1000f;
+        public RenderTexture targetTexture;
+        float fixedAspect = -1f;
+
+        // The first active, enabled camera tagged MainCamera.
+        public static Camera main
+        {
+            get
+            {
+                foreach (var c in Object.FindObjectsByType<Camera>(FindObjectsSortMode.None))
+                    if (c.enabled && c.CompareTag("MainCamera")) return c;
+                return null;
+            }
+        }
+
+        public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
+        public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
+        // Follows the screen until set, as Unity's.
+        public float aspect { get => fixedAspect > 0f ? fixedAspect : pixelWidth / (float)pixelHeight; set => fixedAspect = value; }
+        public void ResetAspect() { fixedAspect = -1f; }
+
+        float TanHalf => (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+
+        // Screen pixels from the bottom left; z is the depth in front of the camera.
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            Vector3 v = Quaternion.Inverse(transform.rotation) * (position - transform.position);
+            float nx, ny;
+            if (orthographic) { nx = v.x / (orthographicSize * aspect); ny = v.y / orthographicSize; }
+            else { float d = v.z * TanHalf; nx = v.x / (d * aspect); ny = v.y / d; }
+            return new Vector3((nx + 1f) * 0.5f * pixelWidth, (ny + 1f) * 0.5f * pixelHeight, v.z);
+        }
+
+        public Vector3 ScreenToWorldPoint(Vector3 position) =>
+            transform.position + transform.rotation * Local(position, position.z);
+
+        public Ray ScreenPointToRay(Vector3 position)
+        {
+            Quaternion r = transform.rotation;
+            if (orthographic)
+                return new Ray(transform.position + r * Local(position, nearClipPlane), r * Vector3.forward);
+            Vector3 dir = Local(position, 1f);
+            return new Ray(transform.position + r * (dir * nearClipPlane), r * dir);
+        }
+
+        // The camera-space point under a screen point at depth z.
+        Vector3 Local(Vector3 screen, float z)
+        {
+            float nx = screen.x / pixelWidth * 2f - 1f, ny = screen.y / pixelHeight * 2f - 1f;
+            if (orthographic) return new Vector3(nx * orthographicSize * aspect, ny * orthographicSize, z);
+            return new Vector3(nx * TanHalf * aspect * z, ny * TanHalf * z, z);
+        }
+    }
+}
