@@ -15,10 +15,11 @@ static class Commands
     const float Dt = 1f / 60f;
     public const string Usage = "commands: wait S | click NAME | key K [S] | pointer X Y [S] | ui on|off | drag FROM TO | slider NAME V | show | quit";
 
-    // A player acts only after a new scene has drawn its first frame (its Start methods have run).
+    // A player acts only on what has been drawn: after a scene load, or before a UI event (a panel
+    // opened in the last frame has not run Start yet), one frame runs first.
     static bool sceneFresh;
     public static void OnSceneLoaded(Scene s, LoadSceneMode m) => sceneFresh = true;
-    static void Settle() { if (sceneFresh) { sceneFresh = false; Host.Frame(Dt); } }
+    static void Settle(bool always = false) { if (sceneFresh || always) { sceneFresh = false; Host.Frame(Dt); } }
 
     public static void Run(string line, TextWriter output)
     {
@@ -26,8 +27,9 @@ static class Commands
         if (a.Length == 0 || a[0].StartsWith("#")) return;
         try
         {
-            if (a[0] != "show" && a[0] != "wait") Settle();
-            switch (a[0].ToLowerInvariant())
+            string c = a[0].ToLowerInvariant();
+            if (c != "show" && c != "wait") Settle(c == "click" || c == "drag" || c == "slider");
+            switch (c)
             {
                 case "wait" when a.Length == 2: Host.Run(F(a[1])); return;
                 case "click" when a.Length == 2: Click(a[1], output); return;
@@ -155,15 +157,24 @@ static class Commands
         Host.Frame(Dt);
     }
 
-    // Prints what is on screen: non-empty texts, then fill bars.
+    // Prints what is on screen: non-empty texts, slot icons and fill bars.
     static void Show(TextWriter output)
     {
-        output.WriteLine($"-- time {Time.time:F2}s, timeScale {Time.timeScale}");
+        AudioSource bgm = AudioManager.Instance != null ? AudioManager.Instance.bgmSource : null;
+        string music = bgm != null && bgm.isPlaying && bgm.clip != null ? $"{bgm.clip.name} at {bgm.volume:F2}" : "none";
+        output.WriteLine($"-- time {Time.time:F2}s, timeScale {Time.timeScale}, music {music}");
         foreach (TextMeshProUGUI t in UnityEngine.Object.FindObjectsByType<TextMeshProUGUI>(FindObjectsInactive.Exclude, FindObjectsSortMode.None))
             if (t.gameObject.activeInHierarchy && !string.IsNullOrEmpty(t.text))
                 output.WriteLine($"{Label(t.transform)}: {t.text.Replace("\n", " / ")}");
+        foreach (Slider sl in UnityEngine.Object.FindObjectsByType<Slider>(FindObjectsInactive.Exclude, FindObjectsSortMode.None))
+            if (sl.gameObject.activeInHierarchy) output.WriteLine($"{sl.name} = {sl.value.ToString("F2", CultureInfo.InvariantCulture)}");
         foreach (Image img in UnityEngine.Object.FindObjectsByType<Image>(FindObjectsInactive.Exclude, FindObjectsSortMode.None))
-            if (img.enabled && img.gameObject.activeInHierarchy && (img.fillAmount < 1f || Ui.Bars.Contains(img)))
+            if (!img.enabled || !img.gameObject.activeInHierarchy) continue;
+            else if (img.name == "Icon" && img.sprite != null && img.color.a > 0f) // a slot's item
+                output.WriteLine($"{img.transform.parent.name}: [{img.sprite.name}]");
+            else if (img.GetComponent<ScreenDamage>() != null) // a vitals overlay
+                output.WriteLine($"{img.name} alpha {img.color.a.ToString("F2", CultureInfo.InvariantCulture)}");
+            else if (img.fillAmount < 1f || Ui.Bars.Contains(img))
             {
                 int n = Mathf.RoundToInt(Mathf.Clamp01(img.fillAmount) * 10);
                 output.WriteLine($"{img.name} [{new string('#', n)}{new string('.', 10 - n)}] {img.fillAmount.ToString("F2", CultureInfo.InvariantCulture)}");

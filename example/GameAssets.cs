@@ -95,7 +95,7 @@ static class GameAssets
 
     static ItemData Vehicle(int id, string name, long cost, float spd, float def)
     {
-        ItemData d = NewItem(id, name, ItemData.ItemCategory.Vehicle, cost, $"{name}：移速 +{spd * 100}%", 3);
+        ItemData d = NewItem(id, name, ItemData.ItemCategory.Vehicle, cost, $"{name}：移速 +{Mathf.RoundToInt(spd * 100)}%", 3);
         d.speedBonusPct = spd; d.defenseBonusPct = def;
         d.vehiclePrefab = Prefabs.Vehicle(name);
         d.vehicleColliderSize = new Vector3(4f, 2f, 2f);
@@ -118,7 +118,6 @@ static class GameAssets
     static void BuildItems()
     {
         Items = new List<ItemData>();
-        var E = ItemData.EffectType.None;
         Weapon(1, "火麒麟", 800_000_000, 0.8f, 0.2f, VfxFire, BulletPrefab, "喷火的神兵，攻击 +80%，攻速 +20%");
         Weapon(2, "沙漠之鹰", 300_000_000, 0.5f, 0.3f, VfxMuzzle, BulletPrefab, "手炮，攻击 +50%，攻速 +30%");
         Weapon(3, "大砍刀", 50_000_000, 0.3f, 0f, VfxSlash, null, "朴实无华，攻击 +30%");
@@ -138,7 +137,7 @@ static class GameAssets
         Use(37, "香蕉皮", 2_000_000, ItemData.EffectType.SlowSnail, 0f, 0f, 5f, "扔向蜗牛，减速 5 秒", true);
         Use(38, "胡椒粉", 8_000_000, ItemData.EffectType.StunSnail, 0f, 0f, 3f, "撒在脚下，蜗牛踩到定身 3 秒", true);
         Use(39, "大白菜", 3_000_000, ItemData.EffectType.DamageEnemy, 30f, 0f, 0f, "扔向劫匪，造成 30 伤害", true);
-        Use(40, "任务纪念信", 0, E, 0f, 0f, 0f, "NPC 的谢礼，没有用处").spawnWeight = 0;
+        Use(40, "任务纪念信", 0, ItemData.EffectType.None, 0f, 0f, 0f, "NPC 的谢礼，没有用处").spawnWeight = 0;
 
         SecretManuals = new List<ItemData> { Item("人生阅历"), Item("健身法则"), Item("武力秘籍") };
         StorePool = Items.FindAll(i => i.category == ItemData.ItemCategory.Consumable && i.spawnWeight > 0);

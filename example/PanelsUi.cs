@@ -200,12 +200,12 @@ static class PanelsUi
         dc.continueButton = Ui.Button("DialogueNextButton", p, "继续", new Vector2(1700, 80));
 
         // Left: the player, with the thought bubble.
-        dc.playerPortraitImage = Ui.Image("PlayerPortrait", p, new Vector2(400, 600), new Vector2(400, 600));
-        dc.playerSpineGraphic = Spine("PlayerSpine", p, new Vector2(400, 600), playerSkeleton);
-        GameObject bubble = dc.playerThoughtBubble = Ui.Image("PlayerThoughtBubble", p, new Vector2(550, 950), new Vector2(700, 160)).gameObject;
-        dc.playerThoughtText = Ui.Text("PlayerThoughtText", bubble.transform, "", new Vector2(550, 950));
+        dc.playerPortraitImage = Ui.Image("DialoguePlayerPortrait", p, new Vector2(400, 600), new Vector2(400, 600));
+        dc.playerSpineGraphic = Spine("DialoguePlayerSpine", p, new Vector2(400, 600), playerSkeleton);
+        GameObject bubble = dc.playerThoughtBubble = Ui.Image("DialogueThoughtBubble", p, new Vector2(550, 950), new Vector2(700, 160)).gameObject;
+        dc.playerThoughtText = Ui.Text("DialogueThoughtText", bubble.transform, "", new Vector2(550, 950));
         bubble.SetActive(false);
-        dc.playerContinueButton = Ui.Button("PlayerNextButton", p, "继续", new Vector2(850, 850));
+        dc.playerContinueButton = Ui.Button("DialoguePlayerNextButton", p, "继续", new Vector2(850, 850));
         dc.playerContinueButton.gameObject.SetActive(false);
 
         dc.acceptButton = Ui.Button("AcceptButton", p, "接受", new Vector2(800, 420));

@@ -29,6 +29,13 @@ static class Scenes
         return go;
     }
 
+    static GameObject Events()
+    {
+        GameObject go = Root("EventSystem");
+        go.AddComponent<UnityEngine.EventSystems.EventSystem>();
+        return go;
+    }
+
     static void ActivateAll(IEnumerable<GameObject> roots) { foreach (GameObject r in roots) r.SetActive(true); }
 
     // The persistent music/sound manager; in a scene loaded after another one, this copy destroys itself.
@@ -63,7 +70,7 @@ static class Scenes
     static void MainMenu()
     {
         GameAssets.Load();
-        List<GameObject> roots = new List<GameObject> { MenuCamera(), Audio() };
+        List<GameObject> roots = new List<GameObject> { MenuCamera(), Events(), Audio() };
         GameObject canvas = Ui.Canvas("MenuCanvas");
         roots.Add(canvas);
         Transform c = canvas.transform;
@@ -97,7 +104,7 @@ static class Scenes
     {
         GameAssets.Load();
         World world = World.Build();
-        List<GameObject> roots = new List<GameObject> { Audio() };
+        List<GameObject> roots = new List<GameObject> { Events(), Audio() };
 
         GameObject canvas = Ui.Canvas("GameCanvas");
         roots.Add(canvas);
@@ -293,9 +300,14 @@ static class Scenes
         Ui.Set(joy, "handle", handle.rectTransform);
         world.player.GetComponent<PlayerControllerWASD>().joystick = joy;
 
-        Ui.Image("InteractButton", c, new Vector2(1760, 200), new Vector2(160, 160), Art.Sprite("btn_interact", 160, 160)).gameObject.AddComponent<MobileInteractButton>();
-        Ui.Text("InteractButtonLabel", c, "交互", new Vector2(1760, 200)).raycastTarget = false;
-        Ui.Image("BackpackButton", c, new Vector2(1580, 120), new Vector2(120, 120), Art.Sprite("btn_backpack", 120, 120)).gameObject.AddComponent<MobileInventoryButton>();
-        Ui.Text("BackpackButtonLabel", c, "背包", new Vector2(1580, 120)).raycastTarget = false;
+        MobileButton<MobileInteractButton>("InteractButton", c, "交互", new Vector2(1760, 200), 160);
+        MobileButton<MobileInventoryButton>("BackpackButton", c, "背包", new Vector2(1580, 120), 120);
+    }
+
+    static void MobileButton<T>(string name, Transform c, string label, Vector2 pos, int size) where T : Component
+    {
+        Image img = Ui.Image(name, c, pos, new Vector2(size, size), Art.Sprite("btn_" + name, size, size));
+        img.gameObject.AddComponent<T>();
+        Ui.Text("Text", img.transform, label, pos).raycastTarget = false;
     }
 }
