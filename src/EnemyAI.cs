@@ -512,6 +512,7 @@ public class EnemyAI : MonoBehaviour
         Collider col = GetComponent<Collider>();
         if (col != null) col.enabled = false;
 
+        playerStats.ModifyMoney(myData.rewardMoney);
         playerStats.AddExp(myData.rewardExp);
         playerStats.questKills++; // 【核心新增：只有蜗仔自然战死在战局中，才增加常规击杀数】
 
