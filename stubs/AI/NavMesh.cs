@@ -7,8 +7,6 @@ namespace UnityEngine.AI
     public struct NavMeshHit
     {
         public Vector3 position;
-        public float distance;
-        public bool hit;
     }
 
     public static class NavMesh
@@ -17,13 +15,13 @@ namespace UnityEngine.AI
         // Every point is on the mesh, so the nearest mesh point is the point itself.
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {
-            hit = new NavMeshHit { position = sourcePosition, distance = 0f, hit = true };
+            hit = new NavMeshHit { position = sourcePosition };
             return true;
         }
         // Nothing stands in the way: false, and the hit is the target.
         public static bool Raycast(Vector3 sourcePosition, Vector3 targetPosition, out NavMeshHit hit, int areaMask)
         {
-            hit = new NavMeshHit { position = targetPosition, distance = Vector3.Distance(sourcePosition, targetPosition), hit = false };
+            hit = new NavMeshHit { position = targetPosition };
             return false;
         }
     }
@@ -40,11 +38,8 @@ namespace UnityEngine.AI
         private Vector3 currentVelocity;
 
         public Vector3 velocity { get { return currentVelocity; } set { currentVelocity = value; } }
-        public Vector3 destination { get { return moving ? target : transform.position; } set { SetDestination(value); } }
-        public bool hasPath => moving;
         public bool pathPending => false;
         public bool isOnNavMesh => enabled && gameObject.activeInHierarchy;
-        public float remainingDistance => moving ? Flat(target - transform.position).magnitude : 0f;
 
         public bool SetDestination(Vector3 target)
         {

@@ -8,8 +8,7 @@ namespace Unity.Cinemachine
     public struct LensSettings
     {
         public float OrthographicSize;
-        public float FieldOfView;
-        public static LensSettings Default => new LensSettings { OrthographicSize = 10f, FieldOfView = 40f };
+        public static LensSettings Default => new LensSettings { OrthographicSize = 10f };
     }
 
     // While enabled it drives Camera.main each LateUpdate, as the camera brain would: the lens's
@@ -18,7 +17,6 @@ namespace Unity.Cinemachine
     {
         public LensSettings Lens = LensSettings.Default;
         public Transform Follow;
-        public Transform LookAt;
         private bool hasOffset;
         private Vector3 followOffset;
 

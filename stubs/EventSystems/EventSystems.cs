@@ -19,12 +19,10 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+        public enum InputButton { Left = 0 }
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
         public Vector2 position;
-        public Vector2 delta;
         public InputButton button;
-        public GameObject pointerDrag;
         // Null on a screen-space-overlay canvas, as in Unity.
         public Camera pressEventCamera;
     }
@@ -42,7 +40,6 @@ namespace UnityEngine.EventSystems
         private void OnDisable() { if (active == this) active = null; }
         // The host says whether the pointer is over UI (Host.PointerOverUI).
         public bool IsPointerOverGameObject() { return Host.PointerOverUI; }
-        public bool IsPointerOverGameObject(int pointerId) { return Host.PointerOverUI; }
     }
 }
 

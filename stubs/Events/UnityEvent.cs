@@ -14,7 +14,6 @@ namespace UnityEngine.Events
         [NonSerialized] private List<UnityAction> calls;
         private List<UnityAction> Calls => calls ??= new List<UnityAction>();
         public void AddListener(UnityAction call) { if (call != null) Calls.Add(call); }
-        public void RemoveListener(UnityAction call) { Calls.Remove(call); }
         public void RemoveAllListeners() { Calls.Clear(); }
         // A snapshot is invoked, so listeners may add or remove listeners while it runs.
         public void Invoke() { foreach (var c in Calls.ToArray()) c(); }
@@ -26,8 +25,6 @@ namespace UnityEngine.Events
         [NonSerialized] private List<UnityAction<T0>> calls;
         private List<UnityAction<T0>> Calls => calls ??= new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) { if (call != null) Calls.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { Calls.Remove(call); }
-        public void RemoveAllListeners() { Calls.Clear(); }
         public void Invoke(T0 arg0) { foreach (var c in Calls.ToArray()) c(arg0); }
     }
 }

@@ -7,25 +7,20 @@ namespace UnityEngine.InputSystem.Controls
     // A press or release made between frames (or during one) shows its edge in the next frame run.
     public class ButtonControl
     {
-        private int downFrame = -1, upFrame = -1;
+        private int downFrame = -1;
         public bool isPressed { get; private set; }
         public bool wasPressedThisFrame => downFrame == Time.frameCount;
-        public bool wasReleasedThisFrame => upFrame == Time.frameCount;
         internal void Set(bool down)
         {
             if (down == isPressed) return;
             isPressed = down;
-            if (down) downFrame = Time.frameCount + 1; else upFrame = Time.frameCount + 1;
+            if (down) downFrame = Time.frameCount + 1;
         }
-        internal void Clear() { isPressed = false; downFrame = upFrame = -1; }
-        internal void EndFrame() { if (downFrame <= Time.frameCount) downFrame = -1; if (upFrame <= Time.frameCount) upFrame = -1; }
+        internal void Clear() { isPressed = false; downFrame = -1; }
+        internal void EndFrame() { if (downFrame <= Time.frameCount) downFrame = -1; }
     }
 
-    public class KeyControl : ButtonControl
-    {
-        public KeyControl(Key key) { keyCode = key; }
-        public Key keyCode { get; }
-    }
+    public class KeyControl : ButtonControl { }
 
     public class Vector2Control
     {
@@ -40,11 +35,8 @@ namespace UnityEngine.InputSystem
 
     public enum Key
     {
-        None, Space, Enter, Tab, Escape, Backspace,
-        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Digit1, Digit2, Digit3, Digit4, Digit5, Digit6, Digit7, Digit8, Digit9, Digit0,
-        LeftArrow, RightArrow, UpArrow, DownArrow, LeftShift,
-        F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12
+        A, D, E, F, I, S, W,
+        F1
     }
 
     public class InputDevice { }
@@ -53,7 +45,7 @@ namespace UnityEngine.InputSystem
     {
         public static Keyboard current { get; } = new Keyboard();
         private readonly Dictionary<Key, KeyControl> keys = new Dictionary<Key, KeyControl>();
-        public KeyControl this[Key key] { get { if (!keys.TryGetValue(key, out var k)) keys[key] = k = new KeyControl(key); return k; } }
+        public KeyControl this[Key key] { get { if (!keys.TryGetValue(key, out var k)) keys[key] = k = new KeyControl(); return k; } }
         internal IEnumerable<KeyControl> allKeys => keys.Values;
         public KeyControl eKey => this[Key.E];
         public KeyControl wKey => this[Key.W];
@@ -63,8 +55,6 @@ namespace UnityEngine.InputSystem
         public KeyControl iKey => this[Key.I];
         public KeyControl fKey => this[Key.F];
         public KeyControl f1Key => this[Key.F1];
-        public KeyControl escapeKey => this[Key.Escape];
-        public KeyControl spaceKey => this[Key.Space];
     }
 
     public class Pointer : InputDevice
@@ -72,13 +62,11 @@ namespace UnityEngine.InputSystem
         public static Pointer current => Mouse.current;
         public ButtonControl press { get; } = new ButtonControl();
         public Vector2Control position { get; } = new Vector2Control();
-        public Vector2Control delta { get; } = new Vector2Control();
     }
 
     public class Mouse : Pointer
     {
         public static new Mouse current { get; } = new Mouse();
-        public ButtonControl leftButton => press;
         public ButtonControl rightButton { get; } = new ButtonControl();
     }
 
@@ -91,20 +79,16 @@ namespace UnityEngine.InputSystem
         public static void PointerMove(Vector2 screenPos)
         {
             var m = Mouse.current;
-            m.delta.value += screenPos - m.position.value;
             m.position.value = screenPos;
         }
         public static void PointerUp() { Mouse.current.press.Set(false); }
-        public static void RightDown() { Mouse.current.rightButton.Set(true); }
-        public static void RightUp() { Mouse.current.rightButton.Set(false); }
 
-        // Called by the host at the end of each frame: shown edges and the pointer delta are cleared.
+        // Called by the host at the end of each frame: shown edges are cleared.
         internal static void EndFrame()
         {
             foreach (var k in Keyboard.current.allKeys) k.EndFrame();
             var m = Mouse.current;
             m.press.EndFrame(); m.rightButton.EndFrame();
-            m.delta.value = Vector2.zero;
         }
 
         internal static void ResetState()
@@ -112,7 +96,7 @@ namespace UnityEngine.InputSystem
             foreach (var k in Keyboard.current.allKeys) k.Clear();
             var m = Mouse.current;
             m.press.Clear(); m.rightButton.Clear();
-            m.position.value = m.delta.value = Vector2.zero;
+            m.position.value = Vector2.zero;
         }
     }
 }

@@ -23,7 +23,6 @@ namespace Spine
 
     public class SkeletonData
     {
-        public string Name { get; set; }
         public List<Skin> Skins { get; } = new List<Skin>();
         public List<Animation> Animations { get; } = new List<Animation>();
         public Skin DefaultSkin => FindSkin("default");
@@ -46,13 +45,6 @@ namespace Spine
 
         public void SetColor(Color color) { R = color.r; G = color.g; B = color.b; A = color.a; }
         public void SetSkin(Skin newSkin) { Skin = newSkin; }
-        // Throws for an unknown name, as Spine does.
-        public void SetSkin(string skinName)
-        {
-            Skin skin = Data.FindSkin(skinName);
-            if (skin == null) throw new ArgumentException("Skin not found: " + skinName, nameof(skinName));
-            Skin = skin;
-        }
         // Attachments are not modelled, so there is nothing to reset.
         public void SetSlotsToSetupPose() { }
     }
@@ -66,7 +58,6 @@ namespace Spine
         // Track time of the entry before it at which this queued entry starts.
         public float Delay { get; set; }
         public TrackEntry Next { get; internal set; }
-        public bool IsComplete => TrackTime >= Animation.Duration;
         // End of the current loop (or of the one shot), in track time.
         internal float TrackComplete => !Loop || Animation.Duration <= 0f ? Animation.Duration
             : Animation.Duration * ((float)Math.Floor(TrackTime / Animation.Duration) + 1f);

@@ -26,7 +26,7 @@ namespace Spine.Unity
         public SkeletonData GetSkeletonData(bool quiet)
         {
             if (data != null) return data;
-            data = new SkeletonData { Name = name };
+            data = new SkeletonData();
             foreach (var s in skinNames) if (data.FindSkin(s) == null) data.Skins.Add(new Skin(s));
             if (data.FindSkin("default") == null) data.Skins.Insert(0, new Skin("default"));
             for (int i = 0; i < animationNames.Count; i++) data.Animations.Add(new Animation(animationNames[i], animationDurations[i]));
@@ -89,7 +89,6 @@ namespace Spine.Unity
 
         public bool IsValid => skeleton != null;
         public Skeleton Skeleton { get { Initialize(false); return skeleton; } }
-        public AnimationState AnimationState { get { Initialize(false); return state; } }
 
         public void Initialize(bool overwrite)
         {

@@ -10,7 +10,6 @@ namespace UnityEngine.UI
     {
         [SerializeField] private bool m_Interactable = true;
         public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
-        public bool IsInteractable() { return m_Interactable; }
         protected bool IsActiveAndInteractable() { return m_Interactable && enabled && gameObject.activeInHierarchy; }
     }
 
@@ -36,11 +35,8 @@ namespace UnityEngine.UI
         [SerializeField] private float m_Value;
         [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
 
-        public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value, true); } }
-        public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value, true); } }
         public float value { get { return m_Value; } set { Set(value, true); } }
         public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-        public void SetValueWithoutNotify(float input) { Set(input, false); }
 
         // Clamped to minValue..maxValue; only a changed value raises onValueChanged.
         protected virtual void Set(float input, bool sendCallback)

@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.Application and QualitySettings: not the engine; only what the game calls.
-using System;
 using System.IO;
 
 namespace UnityEngine
@@ -18,16 +17,13 @@ namespace UnityEngine
         static string Prepare(string path) { Directory.CreateDirectory(path); return path; }
 
         public static int targetFrameRate { get; set; } = -1;
-        public static bool isPlaying => true;
 
         // Stand-in only: set once Quit was called (a host may end its loop on it).
         public static bool quitRequested { get; private set; }
-        public static event Action quitting;
         public static void Quit()
         {
             Debug.Log("Application.Quit()");
             quitRequested = true;
-            quitting?.Invoke();
         }
         internal static void ResetQuit() { quitRequested = false; }
     }

@@ -1,6 +1,4 @@
 // Stand-in for UnityEngine.Component and Behaviour: not the engine; only what the game calls.
-using System;
-
 namespace UnityEngine
 {
     public class Component : Object
@@ -13,12 +11,9 @@ namespace UnityEngine
         public GameObject gameObject => go;
         public Transform transform => go?.transform;
         public override string name { get => go != null ? go.name : base.name; set { if (go != null) go.name = value; else base.name = value; } }
-        public string tag { get => go.tag; set => go.tag = value; }
         public bool CompareTag(string tag) => go.CompareTag(tag);
 
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => go.TryGetComponent(out component);
         public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
@@ -34,6 +29,5 @@ namespace UnityEngine
             get => on;
             set { if (on == value) return; on = value; World.EnabledChanged(this); }
         }
-        public bool isActiveAndEnabled => running;
     }
 }

@@ -12,16 +12,12 @@ namespace UnityEngine
         static string Text(object message) => message == null ? "Null" : richText.Replace(message.ToString(), "");
 
         public static void Log(object message) => Console.WriteLine(Text(message));
-        public static void Log(object message, Object context) => Log(message);
         public static void LogWarning(object message) => Console.WriteLine("[Warning] " + Text(message));
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Console.WriteLine("[Error] " + Text(message));
-        public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception exception)
         {
             Host.Exceptions.Add(exception);
             Console.WriteLine("[Exception] " + exception);
         }
-        public static void LogException(Exception exception, Object context) => LogException(exception);
     }
 }

@@ -10,7 +10,6 @@ namespace UnityEngine
         internal bool selfActive = true, keepOnLoad;
         string tagName = "Untagged";
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, null) { }
         public GameObject(string name, params Type[] components)
         {
@@ -22,7 +21,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get; private set; }
-        public GameObject gameObject => this;
         public int layer { get; set; }
         public string tag { get => tagName; set => tagName = value ?? "Untagged"; }
         public bool CompareTag(string tag) => tagName == tag;
@@ -66,8 +64,7 @@ namespace UnityEngine
             if (type == typeof(Transform)) return transform;
             if (type == typeof(RectTransform)) { UseRectTransform(); return transform; }
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type r in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (r != null && !r.IsAbstract && GetComponent(r) == null) AddComponent(r);
+                if (req.m_Type0 != null && !req.m_Type0.IsAbstract && GetComponent(req.m_Type0) == null) AddComponent(req.m_Type0);
             var c = (Component)Cloner.Create(type);
             Attach(c);
             if (activeInHierarchy) World.Wake(c);
@@ -84,7 +81,6 @@ namespace UnityEngine
             foreach (Component c in comps) if (type.IsInstanceOfType(c) && !c.destroyed) return c;
             return null;
         }
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>()
         {
             var list = new List<T>();
@@ -131,9 +127,6 @@ namespace UnityEngine
             foreach (GameObject g in World.objects) if (!g.destroyed && g.tagName == tag && g.activeInHierarchy) return g;
             return null;
         }
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag) =>
-            World.objects.FindAll(g => !g.destroyed && g.tagName == tag && g.activeInHierarchy).ToArray();
         public static GameObject Find(string name)
         {
             foreach (GameObject g in World.objects) if (!g.destroyed && g.name == name && g.activeInHierarchy) return g;

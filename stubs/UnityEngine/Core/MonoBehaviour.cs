@@ -18,9 +18,6 @@ namespace UnityEngine
             return Coroutines.Start(this, routine);
         }
         public void StopCoroutine(Coroutine routine) => Coroutines.Stop(this, c => ReferenceEquals(c, routine));
-        public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, c => ReferenceEquals(c.routine, routine));
         public void StopAllCoroutines() => Coroutines.Stop(this, c => true);
-
-        public static void print(object message) => Debug.Log(message);
     }
 }

@@ -4,7 +4,7 @@ using System;
 namespace UnityEngine
 {
     public enum FindObjectsInactive { Exclude = 0, Include = 1 }
-    public enum FindObjectsSortMode { None = 0, InstanceID = 1 }
+    public enum FindObjectsSortMode { None = 0 }
 
     public class Object
     {
@@ -14,11 +14,9 @@ namespace UnityEngine
         internal bool destroyed, destroyPending;
 
         public virtual string name { get => objectName; set => objectName = value ?? ""; }
-        public int GetInstanceID() => id;
 
         // A destroyed object compares equal to null, as in Unity.
         internal static bool Alive(Object o) => !ReferenceEquals(o, null) && !o.destroyed;
-        public static implicit operator bool(Object o) => Alive(o);
         public static bool operator ==(Object a, Object b)
         {
             bool la = Alive(a), lb = Alive(b);
@@ -32,17 +30,13 @@ namespace UnityEngine
         // Destroyed at the end of the frame, or once `t` seconds of game time have passed.
         public static void Destroy(Object obj) => World.Destroy(obj, 0f);
         public static void Destroy(Object obj, float t) => World.Destroy(obj, t);
-        public static void DestroyImmediate(Object obj) => World.DestroyNow(obj);
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject g = target as GameObject ?? (target as Component)?.gameObject;
             if (Alive(g)) g.transform.root.gameObject.keepOnLoad = true;
         }
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, false, null, default);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Clone(original, parent, false, null, default);
-        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object =>
-            (T)Cloner.Clone(original, parent, instantiateInWorldSpace, null, default);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
             (T)Cloner.Clone(original, null, true, position, rotation);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
@@ -59,9 +53,6 @@ namespace UnityEngine
             var all = World.Find<T>(findObjectsInactive == FindObjectsInactive.Include);
             return all.Count > 0 ? all[0] : null;
         }
-        public static T FindAnyObjectByType<T>() where T : Object => FindFirstObjectByType<T>();
         public static T FindObjectOfType<T>() where T : Object => FindFirstObjectByType<T>();
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object =>
-            FindFirstObjectByType<T>(includeInactive ? FindObjectsInactive.Include : FindObjectsInactive.Exclude);
     }
 }

@@ -12,8 +12,6 @@ namespace UnityEngine
         sealed class Store
         {
             public Dictionary<string, float> floats = new Dictionary<string, float>();
-            public Dictionary<string, int> ints = new Dictionary<string, int>();
-            public Dictionary<string, string> strings = new Dictionary<string, string>();
         }
 
         static Store store;
@@ -36,14 +34,7 @@ namespace UnityEngine
         }
 
         public static float GetFloat(string key, float defaultValue = 0f) => Data.floats.TryGetValue(key, out float v) ? v : defaultValue;
-        public static int GetInt(string key, int defaultValue = 0) => Data.ints.TryGetValue(key, out int v) ? v : defaultValue;
-        public static string GetString(string key, string defaultValue = "") => Data.strings.TryGetValue(key, out string v) ? v : defaultValue;
         public static void SetFloat(string key, float value) { Data.floats[key] = value; Save(); }
-        public static void SetInt(string key, int value) { Data.ints[key] = value; Save(); }
-        public static void SetString(string key, string value) { Data.strings[key] = value; Save(); }
-        public static bool HasKey(string key) => Data.floats.ContainsKey(key) || Data.ints.ContainsKey(key) || Data.strings.ContainsKey(key);
-        public static void DeleteKey(string key) { Data.floats.Remove(key); Data.ints.Remove(key); Data.strings.Remove(key); Save(); }
-        public static void DeleteAll() { store = new Store(); loadedFrom = FilePath; Save(); }
         public static void Save() => File.WriteAllText(FilePath, JsonConvert.SerializeObject(Data, Formatting.Indented));
     }
 }

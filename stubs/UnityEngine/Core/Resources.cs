@@ -21,13 +21,5 @@ namespace UnityEngine
                 if (asset is T t && Object.Alive(asset) && (p == "" || at == p || at.StartsWith(p + "/"))) found.Add(t);
             return found.ToArray();
         }
-
-        public static T Load<T>(string path) where T : Object
-        {
-            string p = Clean(path);
-            foreach (var (at, asset) in assets)
-                if (asset is T t && Object.Alive(asset) && at == p) return t;
-            return null;
-        }
     }
 }

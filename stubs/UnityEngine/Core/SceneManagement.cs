@@ -5,17 +5,12 @@ using System.Collections.Generic;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single = 0, Additive = 1 }
+    public enum LoadSceneMode { Single = 0 }
 
     public struct Scene
     {
         internal Scene(string name) { this.name = name; }
         public string name { get; }
-        public bool isLoaded => name != null && name == SceneManager.activeName;
-        public bool IsValid() => name != null;
-        // The roots of the loaded scene (not those kept by DontDestroyOnLoad).
-        public GameObject[] GetRootGameObjects() =>
-            World.objects.FindAll(g => !g.destroyed && g.transform.parent == null && !g.keepOnLoad).ToArray();
     }
 
     public static class SceneManager

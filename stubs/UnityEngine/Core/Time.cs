@@ -12,9 +12,7 @@ namespace UnityEngine
         // Inside FixedUpdate it is the fixed step, as in Unity.
         public static float deltaTime => inFixedStep ? fixedStep : scaledDelta;
         public static float unscaledDeltaTime { get; private set; }
-        public static float unscaledTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
-        public static float fixedTime { get; private set; }
         public static int frameCount { get; private set; }
         public static float timeScale { get => scale; set => scale = value < 0f ? 0f : value; }
         public static float fixedDeltaTime { get => fixedStep; set => fixedStep = value > 0.0001f ? value : 0.0001f; }
@@ -23,7 +21,6 @@ namespace UnityEngine
         {
             frameCount++;
             unscaledDeltaTime = dt;
-            unscaledTime += dt;
             realtimeSinceStartup += dt;
             scaledDelta = dt * scale;
             time += scaledDelta;
@@ -35,13 +32,12 @@ namespace UnityEngine
         {
             if (fixedAccumulator < fixedStep - 1e-6f) return false;
             fixedAccumulator -= fixedStep;
-            fixedTime += fixedStep;
             return true;
         }
 
         internal static void Reset()
         {
-            time = unscaledDeltaTime = unscaledTime = realtimeSinceStartup = fixedTime = scaledDelta = fixedAccumulator = 0f;
+            time = unscaledDeltaTime = realtimeSinceStartup = scaledDelta = fixedAccumulator = 0f;
             frameCount = 0;
             scale = 1f;
             fixedStep = 0.02f;

@@ -28,7 +28,6 @@ namespace UnityEngine
         public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
         // Follows the screen until set, as Unity's.
         public float aspect { get => fixedAspect > 0f ? fixedAspect : pixelWidth / (float)pixelHeight; set => fixedAspect = value; }
-        public void ResetAspect() { fixedAspect = -1f; }
 
         float TanHalf => (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
 
@@ -41,9 +40,6 @@ namespace UnityEngine
             else { float d = v.z * TanHalf; nx = v.x / (d * aspect); ny = v.y / d; }
             return new Vector3((nx + 1f) * 0.5f * pixelWidth, (ny + 1f) * 0.5f * pixelHeight, v.z);
         }
-
-        public Vector3 ScreenToWorldPoint(Vector3 position) =>
-            transform.position + transform.rotation * Local(position, position.z);
 
         public Ray ScreenPointToRay(Vector3 position)
         {

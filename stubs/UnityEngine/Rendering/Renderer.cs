@@ -9,8 +9,6 @@ namespace UnityEngine
         Material shared;
         [System.NonSerialized] bool ownsMaterial; // a clone shares the material until it asks for its own
 
-        public Material sharedMaterial { get => shared; set { shared = value; ownsMaterial = false; } }
-
         // As in Unity, the first read makes this renderer its own copy of the shared material.
         public Material material
         {
@@ -43,14 +41,13 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        public Shader shader;
         public Color color = Color.white;
         public Texture mainTexture;
 
-        public Material(Shader shader) { this.shader = shader; name = shader != null ? shader.name : ""; }
+        public Material(Shader shader) { name = shader != null ? shader.name : ""; }
         public Material(Material source)
         {
-            shader = source.shader; color = source.color; mainTexture = source.mainTexture;
+            color = source.color; mainTexture = source.mainTexture;
             name = source.name + " (Instance)";
         }
     }
