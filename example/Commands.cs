@@ -13,7 +13,7 @@ using UnityEngine.UI;
 static class Commands
 {
     const float Dt = 1f / 60f;
-    public const string Usage = "commands: wait S | click NAME | key K [S] | pointer X Y [S] | ui on|off | drag FROM TO | slider NAME V | show | quit";
+    public const string Usage = "commands: wait S | click NAME | key K [S] | pointer X Y [S [X2 Y2]] | ui on|off | drag FROM TO | slider NAME V | show | quit";
 
     // A player acts only on what has been drawn: after a scene load, or before a UI event (a panel
     // opened in the last frame has not run Start yet), one frame runs first.
@@ -34,7 +34,8 @@ static class Commands
                 case "wait" when a.Length == 2: Host.Run(F(a[1])); return;
                 case "click" when a.Length == 2: Click(a[1], output); return;
                 case "key" when a.Length >= 2: KeyPress(a[1], a.Length > 2 ? F(a[2]) : 0f, output); return;
-                case "pointer" when a.Length >= 3: PointerPress(new Vector2(F(a[1]), F(a[2])), a.Length > 3 ? F(a[3]) : 0f); return;
+                case "pointer" when a.Length >= 3:
+                    PointerPress(new Vector2(F(a[1]), F(a[2])), a.Length > 3 ? F(a[3]) : 0f, a.Length > 5 ? new Vector2(F(a[4]), F(a[5])) : (Vector2?)null); return;
                 case "ui" when a.Length == 2 && (a[1] == "on" || a[1] == "off"): Host.PointerOverUI = a[1] == "on"; return;
                 case "drag" when a.Length == 3: Drag(a[1], a[2], output); return;
                 case "slider" when a.Length == 3: SetSlider(a[1], F(a[2]), output); return;
@@ -108,8 +109,9 @@ static class Commands
     }
 
     // Press at a screen point, hold, release; a UI element under it (joystick, mobile button) gets
-    // down, drag every held frame, and up, and the pointer counts as over UI meanwhile.
-    static void PointerPress(Vector2 pos, float seconds)
+    // down, drag every held frame, and up, and the pointer counts as over UI meanwhile. With `to`,
+    // the pointer moves there right after the press and is held there.
+    static void PointerPress(Vector2 pos, float seconds, Vector2? to)
     {
         GameObject target = UiAt(pos);
         bool wasOverUi = Host.PointerOverUI;
@@ -120,6 +122,7 @@ static class Commands
             Host.PointerOverUI = true;
             foreach (var h in target.GetComponents<IPointerDownHandler>()) h.OnPointerDown(e);
         }
+        if (to.HasValue) { e.position = to.Value; InputHost.PointerMove(to.Value); }
         Hold(seconds, () =>
         {
             if (target == null) return;

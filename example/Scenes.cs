@@ -289,13 +289,17 @@ static class Scenes
         return sd;
     }
 
-    // The on-screen joystick (bottom left) driving the player, and the mobile interact/backpack buttons.
+    // The on-screen joystick driving the player (its touch area bottom left, the stick at 220,220), and
+    // the mobile interact/backpack buttons. GAME_JOYSTICK picks the stick: Fixed (default), Floating or Dynamic.
     static void MobileControls(Transform c, World world)
     {
-        Image bg = Ui.Image("Joystick", c, new Vector2(220, 220), new Vector2(240, 240), Art.Sprite("joystick_bg", 240, 240));
+        RectTransform area = Ui.Rect("Joystick", c, new Vector2(240, 240), new Vector2(480, 480));
+        Image bg = Ui.Image("JoystickBackground", area, new Vector2(220, 220), new Vector2(240, 240), Art.Sprite("joystick_bg", 240, 240));
         Image handle = Ui.Image("JoystickHandle", bg.transform, new Vector2(220, 220), new Vector2(100, 100), Art.Sprite("joystick_handle", 100, 100));
         handle.raycastTarget = false;
-        FixedJoystick joy = bg.gameObject.AddComponent<FixedJoystick>();
+        string kind = System.Environment.GetEnvironmentVariable("GAME_JOYSTICK");
+        Joystick joy = kind == "Floating" ? area.gameObject.AddComponent<FloatingJoystick>()
+            : kind == "Dynamic" ? area.gameObject.AddComponent<DynamicJoystick>() : (Joystick)area.gameObject.AddComponent<FixedJoystick>();
         Ui.Set(joy, "background", bg.rectTransform);
         Ui.Set(joy, "handle", handle.rectTransform);
         world.player.GetComponent<PlayerControllerWASD>().joystick = joy;
