@@ -658,7 +658,6 @@ public class MiniGameController : MonoBehaviour
         }
         isBarSoundPlaying = false;
 
-        AudioManager.Instance.StopBGM();
         miniGamePanel.SetActive(false);
     }
 }

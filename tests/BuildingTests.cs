@@ -161,6 +161,7 @@ public class BuildingTests : Play
         Do("wait 0.5");
         Assert.Equal(50f, Stats.currentSanity);
         Assert.Equal(0, Stats.questGymVisits);
+        Assert.True(AudioManager.Instance.bgmSource.isPlaying); // the chase music goes on
         NoExceptions();
     }
 
