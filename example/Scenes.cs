@@ -79,7 +79,6 @@ static class Scenes
         menu.mainMenuBGM = Art.Clip("bgm_main_menu", 120f);
         GameObject main = menu.mainMenuPanel = Ui.Panel("MainMenuPanel", c, true);
         Transform m = main.transform;
-        Ui.Text("TitleText", m, "百亿富翁与巨型蜗牛", new Vector2(960, 880));
         menu.startButton = Ui.Button("StartButton", m, "开始游戏", new Vector2(960, 660));
         Ui.Button("ContinueButton", m, "继续游戏", new Vector2(960, 570)).onClick.AddListener(menu.OnStartGameClicked);
         Ui.Button("RestartButton", m, "重新开始", new Vector2(960, 480)).onClick.AddListener(menu.OnRestartGameClicked);
