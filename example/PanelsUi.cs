@@ -8,14 +8,6 @@ using UnityEngine.UI;
 // shop (MerchantController), NPC dialogue, entertainment facility and the mini-games.
 static class PanelsUi
 {
-    // Set by Build, for the scene builder to wire UIManager and the HUD.
-    public static InventoryManager inventoryManager;
-    public static MerchantController merchantController;
-    public static DialogueController dialogueController;
-    public static FacilityController facilityController;
-    public static MiniGameController miniGameController;
-    public static GameObject inventoryPanel, merchantPanel, dialoguePanel, facilityPanel, miniGamePanel;
-
     static readonly Vector2 Mid = new Vector2(960, 540);
     static readonly Vector2 CellSize = new Vector2(100, 100), IconSize = new Vector2(80, 80);
     static readonly string[] Tabs = { "消耗品", "武器", "皮肤", "载具" }; // ItemData.ItemCategory order
@@ -33,14 +25,15 @@ static class PanelsUi
         BuildFacility(holder);
         BuildMiniGames(holder);
         HUDController hud = canvas.GetComponentInChildren<HUDController>(true);
-        if (hud != null) LinkHud(hud.hudPanel, hud.pauseButton);
+        if (hud != null) LinkHud(holder, hud.hudPanel, hud.pauseButton);
     }
 
     // The HUD objects the backpack and shop hide/show (null-checked by the game, so optional).
-    public static void LinkHud(GameObject hudPanel, GameObject pauseButton)
+    static void LinkHud(Transform holder, GameObject hudPanel, GameObject pauseButton)
     {
-        if (inventoryManager != null) { inventoryManager.hudPanel = hudPanel; inventoryManager.pauseButton_HUD = pauseButton; }
-        if (merchantController != null) merchantController.pauseButton_HUD = pauseButton;
+        InventoryManager inv = holder.GetComponentInChildren<InventoryManager>(true);
+        inv.hudPanel = hudPanel; inv.pauseButton_HUD = pauseButton;
+        holder.GetComponentInChildren<MerchantController>(true).pauseButton_HUD = pauseButton;
     }
 
     static T Controller<T>(string name, Transform holder) where T : Component
@@ -76,8 +69,8 @@ static class PanelsUi
 
     static void BuildInventory(Transform holder)
     {
-        InventoryManager inv = inventoryManager = Controller<InventoryManager>("InventoryManager", holder);
-        GameObject panel = inventoryPanel = inv.inventoryPanel = Ui.Panel("InventoryPanel", holder, false);
+        InventoryManager inv = Controller<InventoryManager>("InventoryManager", holder);
+        GameObject panel = inv.inventoryPanel = Ui.Panel("InventoryPanel", holder, false);
         Transform p = panel.transform;
         Ui.Text("BagTitle", p, "背包", new Vector2(960, 1020));
 
@@ -132,8 +125,8 @@ static class PanelsUi
 
     static void BuildMerchant(Transform holder)
     {
-        MerchantController m = merchantController = Controller<MerchantController>("MerchantController", holder);
-        GameObject panel = merchantPanel = m.merchantShopPanel = Ui.Panel("MerchantPanel", holder, false);
+        MerchantController m = Controller<MerchantController>("MerchantController", holder);
+        GameObject panel = m.merchantShopPanel = Ui.Panel("MerchantPanel", holder, false);
         Transform p = panel.transform;
         Ui.Text("ShopTitle", p, "商店", new Vector2(960, 1020));
         m.shop_playerMoneyText = Ui.Text("ShopMoneyText", p, "", new Vector2(300, 960));
@@ -186,8 +179,8 @@ static class PanelsUi
 
     static void BuildDialogue(Transform holder)
     {
-        DialogueController dc = dialogueController = Controller<DialogueController>("DialogueController", holder);
-        GameObject panel = dialoguePanel = dc.dialoguePanel = Ui.Panel("DialoguePanel", holder, false);
+        DialogueController dc = Controller<DialogueController>("DialogueController", holder);
+        GameObject panel = dc.dialoguePanel = Ui.Panel("DialoguePanel", holder, false);
         Transform p = panel.transform;
 
         // Right: the NPC (Spine when its data has a skeleton, else the sprite).
@@ -220,8 +213,8 @@ static class PanelsUi
 
     static void BuildFacility(Transform holder)
     {
-        FacilityController fc = facilityController = Controller<FacilityController>("FacilityController", holder);
-        GameObject panel = facilityPanel = fc.interactionScreen = Ui.Panel("FacilityPanel", holder, false);
+        FacilityController fc = Controller<FacilityController>("FacilityController", holder);
+        GameObject panel = fc.interactionScreen = Ui.Panel("FacilityPanel", holder, false);
         Transform p = panel.transform;
         fc.portraitImage = Ui.Image("FacilityPortrait", p, new Vector2(1500, 600), new Vector2(400, 600));
         Transform bubble = Ui.Image("FacilityBubble", p, new Vector2(960, 750), new Vector2(700, 400)).transform;
@@ -238,8 +231,8 @@ static class PanelsUi
 
     static void BuildMiniGames(Transform holder)
     {
-        MiniGameController mg = miniGameController = Controller<MiniGameController>("MiniGameController", holder);
-        GameObject panel = miniGamePanel = mg.miniGamePanel = Ui.Panel("MiniGamePanel", holder, false);
+        MiniGameController mg = Controller<MiniGameController>("MiniGameController", holder);
+        GameObject panel = mg.miniGamePanel = Ui.Panel("MiniGamePanel", holder, false);
         Transform p = panel.transform;
 
         // One container per game, each with its background as its Image.

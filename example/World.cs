@@ -9,7 +9,7 @@ using Spine.Unity;
 // activates them with the rest.
 class World
 {
-    public GameObject player, snail, mapManager, mainCamera, virtualCamera;
+    public GameObject player, snail, virtualCamera;
     public List<GameObject> roots = new List<GameObject>();
 
     // Top-down camera: screen right is +X, screen up is +Z; 1080 px span 2 * OrthoSize units.
@@ -120,7 +120,7 @@ class World
     void BuildCameras()
     {
         Vector3 camPos = player.transform.position + new Vector3(0f, CameraHeight, 0f);
-        mainCamera = Root("Main Camera", "MainCamera", camPos);
+        GameObject mainCamera = Root("Main Camera", "MainCamera", camPos);
         mainCamera.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
         Camera cam = mainCamera.AddComponent<Camera>();
         cam.orthographic = true; cam.orthographicSize = OrthoSize;
@@ -136,7 +136,7 @@ class World
 
     void BuildMap()
     {
-        mapManager = Root("MapManager", null, Vector3.zero);
+        GameObject mapManager = Root("MapManager", null, Vector3.zero);
         mapManager.AddComponent<NavMeshSurface>();
         MapManager m = mapManager.AddComponent<MapManager>();
         m.normalNpcPrefab = GameAssets.NpcPrefab;

@@ -368,7 +368,6 @@ public class InventoryManager : MonoBehaviour
 
         if (playerStats != null) playerStats.RecalculateEquipmentStats();
         UpdateStatsText();
-        RefreshUI();
     }
 
     //  【核心重构】：脱下装备时，清空装备槽，并把物品送入你拖拽瞄准的背包格子里
@@ -461,7 +460,7 @@ public class InventoryManager : MonoBehaviour
         // 4. 最后刷新数值显示
         if (playerStats != null) playerStats.RecalculateEquipmentStats();
         UpdateStatsText();
-        RefreshUI(); // a clicked equipment slot has no other refresh
+        RefreshUI();
     }
 
     // --- 开关背包 ---

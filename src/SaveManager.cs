@@ -184,7 +184,12 @@ public static class SaveManager
             // -1 means nothing equipped; an unknown ID leaves the current item in place.
             if (data.equippedWeaponID != -1 && itemDict.TryGetValue(data.equippedWeaponID, out ItemData w)) inv.equippedWeapon = new InventorySlotData(w, 1);
             if (data.equippedSkinID != -1 && itemDict.TryGetValue(data.equippedSkinID, out ItemData s)) { inv.equippedSkin = new InventorySlotData(s, 1); stats.playerPortrait = s.icon; }
-            if (data.equippedVehicleID != -1 && itemDict.TryGetValue(data.equippedVehicleID, out ItemData v)) { inv.equippedVehicle = new InventorySlotData(v, 1); VehicleController vc = playerObj.GetComponent<VehicleController>(); if (vc != null) vc.SwitchVehicle(v); }
+            if (data.equippedVehicleID != -1 && itemDict.TryGetValue(data.equippedVehicleID, out ItemData v))
+            {
+                inv.equippedVehicle = new InventorySlotData(v, 1);
+                VehicleController vc = playerObj.GetComponent<VehicleController>();
+                if (vc != null) vc.SwitchVehicle(v);
+            }
 
             inv.RefreshUI();
         }

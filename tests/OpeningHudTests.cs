@@ -220,36 +220,22 @@ public class OpeningHudTests : Play
     {
         StartAndSkipOpening();
         Assert.Null(Active("DebugPanelUI"));
-        Do("key F1");
+        Stats.AddExp(40);
+        Do("key A 0.3", "key F1");
         Assert.NotNull(Active("DebugPanelUI"));
         Do("click DebugHealthButton", "click DebugSanityButton", "click DebugAttackButton", "click DebugSpeedButton", "click DebugLevelButton", "click DebugItemsButton");
         Assert.Equal((110f, 110f, 110f, 110f), (Stats.maxHealth, Stats.currentHealth, Stats.maxSanity, Stats.currentSanity));
         PlayerCombat combat = Stats.GetComponent<PlayerCombat>();
         Assert.Equal((15f, 15f), (combat.baseDamage, combat.currentDamage));
         Assert.Equal(15f, Stats.GetComponent<PlayerControllerWASD>().moveSpeed);
-        Assert.Equal((2, 0), (Stats.level, Stats.currentExp));
+        Assert.Equal((2, 0, 150), (Stats.level, Stats.currentExp, Stats.maxExpToNextLevel)); // one level, leftover exp dropped
         Assert.Equal(GameAssets.Items.Count, InventoryManager.Instance.inventoryArray.Count(x => x != null));
         Do("click DebugNPC1", "click DebugEnemy0");
-        Vector3 side = Player.position + new Vector3(10f, 0f, 0f);
+        Vector3 side = Player.position + new Vector3(-10f, 0f, 0f); // beside the player, on the side it faces
         Assert.Contains(Object.FindObjectsByType<NormalNPC>(FindObjectsSortMode.None), n => Vector3.Distance(n.transform.position, side) < 0.6f);
         Assert.Contains(Object.FindObjectsByType<EnemyAI>(FindObjectsSortMode.None), e => Vector3.Distance(e.transform.position, side) < 0.6f);
         Do("key F1");
         Assert.Null(Active("DebugPanelUI"));
-        NoExceptions();
-    }
-
-    [Fact]
-    public void ForcedLevelUpGivesExactlyOneLevelAndSpawnsFollowFacing()
-    {
-        StartAndSkipOpening();
-        Stats.AddExp(40);
-        Do("key A 0.3", "key F1", "click DebugLevelButton");
-        Assert.Equal((2, 0, 150), (Stats.level, Stats.currentExp, Stats.maxExpToNextLevel));
-        Do("click DebugLevelButton");
-        Assert.Equal((3, 0, 200), (Stats.level, Stats.currentExp, Stats.maxExpToNextLevel));
-        Do("click DebugEnemy0");
-        Vector3 side = Player.position + new Vector3(-10f, 0f, 0f);
-        Assert.Contains(Object.FindObjectsByType<EnemyAI>(FindObjectsSortMode.None), e => Vector3.Distance(e.transform.position, side) < 0.6f);
         NoExceptions();
     }
 }

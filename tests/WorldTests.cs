@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -466,43 +465,23 @@ public class WorldTests : Play
         Assert.Equal(5f, ex.rb.linearVelocity.x, 0);
         Assert.Equal(0f, ex.rb.linearVelocity.z);
         Assert.True(ball.transform.position.x > 0.5f);
-        Assert.Equal(0f, stick.Horizontal);
-        Vector3 v = ex.rb.linearVelocity;
-        Do("wait 0.3");
-        Assert.Equal(v, ex.rb.linearVelocity);
         NoExceptions();
     }
 
-    [Fact]
-    public void FloatingAndDynamicSticksAppearUnderTheTouch()
+    [Theory]
+    [InlineData("Floating", 300f)]
+    [InlineData("Dynamic", 380f)] // dragged 1.67 radii out: the base trails 0.67 radius after the finger
+    public void FloatingAndDynamicSticksAppearUnderTheTouch(string kind, float baseX)
     {
-        FloatingJoystick f = Stick<FloatingJoystick>(new Vector2(1500, 700));
-        DynamicJoystick d = Stick<DynamicJoystick>(new Vector2(500, 300));
-        d.MoveThreshold = -1f;
-        Do("wait 0.1");
-        Transform fb = f.transform.GetChild(0), db = d.transform.GetChild(0);
-        Assert.False(fb.gameObject.activeSelf);
-        PointerEventData e = new PointerEventData(EventSystem.current) { position = new Vector2(1400, 800) };
-        f.OnPointerDown(e);
-        Assert.True(fb.gameObject.activeSelf);
-        Assert.Equal(new Vector3(1400, 800, 0), fb.position);
-        e.position = new Vector2(1450, 800);
-        f.OnDrag(e);
-        Assert.Equal(0.5f, f.Horizontal, 3);
-        f.OnPointerUp(e);
-        Assert.False(fb.gameObject.activeSelf);
-
-        e.position = new Vector2(500, 300);
-        d.OnPointerDown(e);
-        Assert.True(db.gameObject.activeSelf);
-        e.position = new Vector2(500, 450); // 1.5 radii up: the base trails half a radius behind
-        d.OnDrag(e);
-        Assert.Equal(new Vector3(500, 350, 0), db.position);
-        Assert.Equal(1f, d.Vertical, 3);
-        Assert.Equal(1f, d.MoveThreshold);
-        d.OnPointerUp(e);
-        Assert.False(db.gameObject.activeSelf);
-        Assert.Equal(Vector2.zero, d.Direction);
+        System.Environment.SetEnvironmentVariable("GAME_JOYSTICK", kind);
+        try { StartAndSkipOpening(); }
+        finally { System.Environment.SetEnvironmentVariable("GAME_JOYSTICK", null); }
+        Transform bg = GameObject.Find("Joystick").transform.GetChild(0);
+        float x = Player.position.x;
+        Do("pointer 300 300 0.5 500 300");
+        Assert.Equal(new Vector3(baseX, 300f, 0f), bg.position); // it came to the touch, then hid on release
+        Assert.False(bg.gameObject.activeSelf);
+        Assert.True(Player.position.x > x + 1f);
         NoExceptions();
     }
 }

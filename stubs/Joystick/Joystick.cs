@@ -10,9 +10,6 @@ public class Joystick : MonoBehaviour, IPointerDownHandler, IDragHandler, IPoint
     public float Vertical => input.y;
     public Vector2 Direction => new Vector2(Horizontal, Vertical);
 
-    public float HandleRange { get { return handleRange; } set { handleRange = Mathf.Abs(value); } }
-    public float DeadZone { get { return deadZone; } set { deadZone = Mathf.Abs(value); } }
-
     [SerializeField] private float handleRange = 1f;
     [SerializeField] private float deadZone = 0f;
     [SerializeField] protected RectTransform background = null;
@@ -24,8 +21,6 @@ public class Joystick : MonoBehaviour, IPointerDownHandler, IDragHandler, IPoint
 
     protected virtual void Start()
     {
-        HandleRange = handleRange;
-        DeadZone = deadZone;
         baseRect = transform as RectTransform;
         Vector2 center = new Vector2(0.5f, 0.5f);
         if (background != null) background.pivot = center;

@@ -52,7 +52,6 @@ namespace Spine.Unity
     {
         public SkeletonDataAsset skeletonDataAsset;
         public string initialSkinName = "default";
-        public float timeScale = 1f;
         // Not copied by Instantiate: a clone builds its own on Awake.
         [NonSerialized] public Skeleton skeleton;
         [NonSerialized] private AnimationState state;
@@ -73,7 +72,7 @@ namespace Spine.Unity
         private void Update()
         {
             if (!valid) return;
-            state.Update(Time.deltaTime * timeScale);
+            state.Update(Time.deltaTime);
             state.Apply(skeleton);
         }
     }
@@ -82,8 +81,6 @@ namespace Spine.Unity
     {
         public SkeletonDataAsset skeletonDataAsset;
         public string initialSkinName = "default";
-        public float timeScale = 1f;
-        public bool unscaledTime;
         [NonSerialized] private Skeleton skeleton;
         [NonSerialized] private AnimationState state;
 
@@ -102,10 +99,10 @@ namespace Spine.Unity
         public void Update(float deltaTime)
         {
             if (!IsValid) return;
-            state.Update(deltaTime * timeScale);
+            state.Update(deltaTime);
             state.Apply(skeleton);
         }
 
-        private void LateUpdate() { Update(unscaledTime ? Time.unscaledDeltaTime : Time.deltaTime); }
+        private void LateUpdate() { Update(Time.deltaTime); }
     }
 }

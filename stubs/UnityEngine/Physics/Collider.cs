@@ -39,13 +39,8 @@ namespace UnityEngine
         internal override Vector3 LocalSize => size;
     }
 
-    // An upright capsule; its box is used for overlaps.
+    // Only switched off and on around a teleport; it takes no part in overlaps.
     public class CharacterController : Collider
     {
-        public float radius = 0.5f;
-        public float height = 2f;
-        public Vector3 center = Vector3.zero;
-        internal override Vector3 LocalCenter => center;
-        internal override Vector3 LocalSize => new Vector3(radius * 2f, Mathf.Max(height, radius * 2f), radius * 2f);
     }
 }

@@ -1,5 +1,4 @@
-// Stand-in for Unity's Camera: not the engine; only what the game calls.
-using System;
+// Stand-in for Unity's Camera: not the engine; only what the game calls. Every camera here is orthographic.
 
 namespace UnityEngine
 {
@@ -7,7 +6,6 @@ namespace UnityEngine
     {
         public bool orthographic;
         public float orthographicSize = 5f;
-        public float fieldOfView = 60f;
         public float nearClipPlane = 0.3f;
         public float farClipPlane = 1000f;
         public RenderTexture targetTexture;
@@ -29,33 +27,25 @@ namespace UnityEngine
         // Follows the screen until set, as Unity's.
         public float aspect { get => fixedAspect > 0f ? fixedAspect : pixelWidth / (float)pixelHeight; set => fixedAspect = value; }
 
-        float TanHalf => (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
-
         // Screen pixels from the bottom left; z is the depth in front of the camera.
         public Vector3 WorldToScreenPoint(Vector3 position)
         {
             Vector3 v = Quaternion.Inverse(transform.rotation) * (position - transform.position);
-            float nx, ny;
-            if (orthographic) { nx = v.x / (orthographicSize * aspect); ny = v.y / orthographicSize; }
-            else { float d = v.z * TanHalf; nx = v.x / (d * aspect); ny = v.y / d; }
+            float nx = v.x / (orthographicSize * aspect), ny = v.y / orthographicSize;
             return new Vector3((nx + 1f) * 0.5f * pixelWidth, (ny + 1f) * 0.5f * pixelHeight, v.z);
         }
 
         public Ray ScreenPointToRay(Vector3 position)
         {
             Quaternion r = transform.rotation;
-            if (orthographic)
-                return new Ray(transform.position + r * Local(position, nearClipPlane), r * Vector3.forward);
-            Vector3 dir = Local(position, 1f);
-            return new Ray(transform.position + r * (dir * nearClipPlane), r * dir);
+            return new Ray(transform.position + r * Local(position, nearClipPlane), r * Vector3.forward);
         }
 
         // The camera-space point under a screen point at depth z.
         Vector3 Local(Vector3 screen, float z)
         {
             float nx = screen.x / pixelWidth * 2f - 1f, ny = screen.y / pixelHeight * 2f - 1f;
-            if (orthographic) return new Vector3(nx * orthographicSize * aspect, ny * orthographicSize, z);
-            return new Vector3(nx * TanHalf * aspect * z, ny * TanHalf * z, z);
+            return new Vector3(nx * orthographicSize * aspect, ny * orthographicSize, z);
         }
     }
 }
