@@ -77,10 +77,6 @@ public class DialogueController : MonoBehaviour
             npcSpineGraphic.rectTransform.localScale = new Vector3(finalScaleX, data.portraitScale, data.portraitScale);
             npcSpineGraphic.transform.eulerAngles = new Vector3(0, 180, 0);
             npcSpineGraphic.rectTransform.anchoredPosition = data.portraitOffset;
-            // This overwrites the mirrored X scale from above with a uniform scale, so the
-            // uniqueID "1" flip never reaches the screen; the 180° Y rotation is the mirroring
-            // that stays.
-            npcSpineGraphic.rectTransform.localScale = Vector3.one * data.portraitScale;
             npcSpineGraphic.rectTransform.anchoredPosition = data.portraitOffset;
 
             // Slots are reset to setup pose and Update(0) is applied so the new skin's attachments

@@ -44,6 +44,7 @@ public class MainMenuController : MonoBehaviour
     // 开始游戏按钮方法
     public void StartGame()
     {
+        SaveManager.ResetAllStatics(); // 新游戏不继承上一局的任务进度
         // 👈 确保你的游戏场景名字匹配（通常是 GameScene）
         SceneManager.LoadScene("GameScene");
 

@@ -47,7 +47,7 @@ public static class SaveManager
         if (snailObj != null)
         {
             data.snailX = snailObj.transform.position.x; data.snailY = snailObj.transform.position.y; data.snailZ = snailObj.transform.position.z;
-            if(snailCtrl != null) data.snailCurrentSpeed = snailCtrl.baseSpeed;
+            if(snailCtrl != null) data.snailCurrentSpeed = snailCtrl.baseSpeed + snailCtrl.aliveTime * snailCtrl.speedAcceleration; // 不含香蕉的临时减速
         }
 
         // 4. 怪物数据

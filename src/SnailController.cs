@@ -54,7 +54,7 @@ public class SnailController : MonoBehaviour
     private enum State { Chasing, Combat, Dead }
     private State currentState = State.Chasing;
     private float currentSpeed;
-    private float aliveTime = 0f;
+    [HideInInspector] public float aliveTime = 0f; // 追击时长，存档据此记录当前追击速度
 
     private SnailSpineController spine;
     private PlayerStats playerStats;

@@ -238,9 +238,9 @@ public class VehicleController : MonoBehaviour
     private void PlayVehicleAudio(AudioClip clip)
     {
         if (clip == null) return;
-        // Restarts only on a clip change, so calling this every frame keeps the loop going without
-        // restarting it.
-        if (vehicleAudio.clip != clip)
+        // Restarts only on a clip change or after a Stop, so calling this every frame keeps the loop
+        // going without restarting it.
+        if (vehicleAudio.clip != clip || !vehicleAudio.isPlaying)
         {
             vehicleAudio.clip = clip;
             vehicleAudio.Play();

@@ -69,6 +69,18 @@ public class MenuTests : Play
         NoExceptions();
     }
 
+    [Fact]
+    public void NewGameAfterTheMenuStartsEveryQuestAfresh()
+    {
+        StartAndSkipOpening();
+        NPCProgressionManager.AdvanceNPCStage("XiongEr"); NPCProgressionManager.activeNPCChainID = "XiongEr";
+        SaveToMenu();
+        StartAndSkipOpening();
+        Assert.Equal(0, NPCProgressionManager.GetNPCStage("XiongEr"));
+        Assert.Equal("", NPCProgressionManager.activeNPCChainID);
+        NoExceptions();
+    }
+
     // 2
     [Fact]
     public void VolumeSlidersSetAudioAndSettingsPersist()
@@ -181,7 +193,7 @@ public class MenuTests : Play
             s0.hasBoughtFirstItem, c0.baseDamage, c0.baseAttackRate, c0.currentDamage, m0.baseMoveSpeed, m0.moveSpeed,
             w = inv.equippedWeapon.itemData.ItemID, k = inv.equippedSkin.itemData.ItemID, v = inv.equippedVehicle.itemData.ItemID,
             bag = string.Join(",", inv.inventoryArray.Select(x => x == null ? "-" : x.itemData.ItemID + "x" + x.amount)) };
-        float playTime = s0.currentPlayTime, snailSpeed = The<SnailController>().baseSpeed;
+        float playTime = s0.currentPlayTime;
         Vector3 pos = Player.position, snail = Snail.position;
         string chunks = Chunks(), stores = Stores();
 
@@ -198,7 +210,6 @@ public class MenuTests : Play
             bag = string.Join(",", inv.inventoryArray.Select(x => x == null ? "-" : x.itemData.ItemID + "x" + x.amount)) };
         Assert.Equal(was, now);
         Assert.Equal(playTime, s1.currentPlayTime, 0.1f);
-        Assert.Equal(snailSpeed, The<SnailController>().baseSpeed);
         Assert.True(Vector3.Distance(pos, Player.position) < 0.01f);
         Assert.True(Vector3.Distance(snail, Snail.position) < 0.5f);
         Assert.Equal(chunks, Chunks());
@@ -207,6 +218,19 @@ public class MenuTests : Play
         Assert.True(NPCProgressionManager.IsNPCCompleted("KeBi"));
         Assert.Equal("XiongEr", NPCProgressionManager.activeNPCChainID);
         Assert.Equal(1, Player.Find("VehicleContainer").childCount); // riding the saved vehicle again
+        NoExceptions();
+    }
+
+    [Fact]
+    public void ContinueKeepsTheSnailsChaseSpeed()
+    {
+        StartAndSkipOpening();
+        The<SnailController>().aliveTime = 60f; // a minute into the chase: 2 + 60 * 0.05 = 5 units a second
+        float Closing() { float d = Vector3.Distance(Snail.position, Player.position); Do("wait 1"); return d - Vector3.Distance(Snail.position, Player.position); }
+        float before = Closing();
+        SaveToMenu();
+        Do("click ContinueButton", "wait 0.05");
+        Assert.Equal(before, Closing(), 0.2f);
         NoExceptions();
     }
 

@@ -177,6 +177,10 @@ public class PlayerTests : Play
         Assert.NotNull(Move.footstepClip);
         Assert.False(engine.isPlaying);
         Assert.Equal("兰博基尼", Inv.inventoryArray[0].itemData.itemName);
+        Equip("兰博基尼", "EquipVehicleSlot"); // the stopped idle engine starts again
+        Do("wait 0.1");
+        Assert.Equal("sfx_engine_idle", engine.clip.name);
+        Assert.True(engine.isPlaying);
         NoExceptions();
     }
 
@@ -204,6 +208,9 @@ public class PlayerTests : Play
         Assert.True(car.activeSelf);
         Assert.True(Stats.GetComponent<PlayerSpineController>().isDriving);
         Assert.Equal(4f, Box.size.x);
+        AudioSource engine = Stats.GetComponents<AudioSource>().Last();
+        Assert.Equal("sfx_engine_idle", engine.clip.name);
+        Assert.True(engine.isPlaying);
         NoExceptions();
     }
 }

@@ -165,6 +165,7 @@ public class WorldTests : Play
         NormalNPC npc = MeetNpc(3);
         Do("key E");
         Assert.Equal("你通过了全部考验。", Text("DialogueText"));
+        Assert.True(GameObject.Find("NpcSpine").transform.localScale.x < 0f); // this NPC's portrait is mirrored
         Do("click DialogueNextButton", "click DialogueNextButton");
         Assert.Equal("收下礼物", Active("AcceptButton").GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
         Assert.Null(Active("RefuseButton"));
