@@ -153,6 +153,7 @@ static class GameAssets
         e.attackVfxPrefab = vfx; e.bulletPrefab = bullet;
         e.maxHealth = hp; e.damage = dmg; e.attackRate = rate; e.moveSpeed = speed;
         e.rewardMoney = reward; e.rewardExp = exp;
+        e.aggroRadius = 12f; // the leash (1.5x) reaches past the last side slot of a group of three (8 + 4 * 2)
         return e;
     }
 

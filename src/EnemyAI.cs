@@ -80,11 +80,8 @@ public class EnemyAI : MonoBehaviour
 
         // 记录生成点，并按难度系数设置血量
         spawnPoint = transform.position;
-        // This overwrites the scaled health set above, so currentHealth starts at maxHealth times
-        // difficultyMultiplier while currentMaxHealth keeps the time-grown value. Example:
-        // maxHealth 50, multiplier 1, two minutes in gives health 50 but max 70, so the bar opens
-        // at about 71%.
-        currentHealth = myData.maxHealth * myData.difficultyMultiplier;
+        currentMaxHealth *= myData.difficultyMultiplier;
+        currentHealth = currentMaxHealth;
 
         GameObject playerObj = GameObject.FindGameObjectWithTag("Player");
         if (playerObj != null)
@@ -213,9 +210,6 @@ public class EnemyAI : MonoBehaviour
                         // 1.5秒后自动隐藏
                         StartCoroutine(HideAlertIconRoutine());
                     }
-
-                    // With alertSFX set, the alert sound plays twice in the same frame.
-                    AudioManager.Instance.PlaySFX(myData.alertSFX, 1.0f);
 
                     currentState = State.Chase;
                 }
@@ -407,13 +401,11 @@ public class EnemyAI : MonoBehaviour
         {
             GameObject b = GameObject.Instantiate(myData.bulletPrefab, finalSpawnPos, Quaternion.Euler(90, 0, 0));
             BulletProjectile bp = b.GetComponent<BulletProjectile>();
-            // The bullet and the direct ModifyHealth below both receive myData.damage, and the
-            // grown currentDamage is not used here.
-            if (bp != null) bp.Setup(playerTransform, myData.damage);
+            if (bp != null) bp.Setup(playerTransform, currentDamage);
         }
 
         // 物理扣血
-        playerStats.ModifyHealth(-myData.damage);
+        playerStats.ModifyHealth(-currentDamage);
 
         // 如果玩家身亡，蜗仔胜利，立刻切入战局结算
         if (playerStats.currentHealth <= 0 && currentState == State.Combat)

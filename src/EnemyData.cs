@@ -22,7 +22,7 @@ public class EnemyData : ScriptableObject
     [Header("战斗属性")]
     public float maxHealth = 50f;
     /// <summary>
-    /// This base value is what actually hits the player; grown attack goes to currentDamage.
+    /// The base attack; an enemy hits with this plus its growth per minute (EnemyAI.currentDamage).
     /// </summary>
     public int damage = 5;
     public float attackRate = 1f;

@@ -177,10 +177,6 @@ public class PlayerTests : Play
         Assert.NotNull(Move.footstepClip);
         Assert.False(engine.isPlaying);
         Assert.Equal("兰博基尼", Inv.inventoryArray[0].itemData.itemName);
-        Equip("兰博基尼", "EquipVehicleSlot"); // the stopped idle engine starts again
-        Do("wait 0.1");
-        Assert.Equal("sfx_engine_idle", engine.clip.name);
-        Assert.True(engine.isPlaying);
         NoExceptions();
     }
 
@@ -195,7 +191,7 @@ public class PlayerTests : Play
         Assert.Equal("小米跑车", Inv.inventoryArray[0].itemData.itemName);
         GameObject car = Container.GetChild(0).gameObject;
         Do("key F1", "click DebugAttackButton", "click DebugAttackButton", "click DebugAttackButton", "click DebugEnemy0", "key F1");
-        Do("key D 0.5");
+        // standing still: the robber comes to the player
         int frames = 0;
         while (!Stats.isInCombat && frames++ < 120) Do("wait 0.016");
         Assert.True(Stats.isInCombat);
@@ -208,7 +204,7 @@ public class PlayerTests : Play
         Assert.True(car.activeSelf);
         Assert.True(Stats.GetComponent<PlayerSpineController>().isDriving);
         Assert.Equal(4f, Box.size.x);
-        AudioSource engine = Stats.GetComponents<AudioSource>().Last();
+        AudioSource engine = Stats.GetComponents<AudioSource>().Last(); // the idle engine, stopped at the dismount, plays again
         Assert.Equal("sfx_engine_idle", engine.clip.name);
         Assert.True(engine.isPlaying);
         NoExceptions();

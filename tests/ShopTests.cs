@@ -263,6 +263,7 @@ public class ShopTests : Play
     {
         StartAndSkipOpening();
         Transform snail = The<SnailController>().transform;
+        The<MapManager>().enemyChance = 0f; // no robber on the way starts a duel
         Add("香蕉皮");
         Add("胡椒粉");
         Stats.transform.position = snail.position + new Vector3(12f, 0f, 0f);

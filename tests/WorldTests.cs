@@ -205,7 +205,7 @@ public class WorldTests : Play
         Assert.Equal(8f, Mathf.Abs(e.transform.position.x - Player.position.x), 1);
         Assert.True(e.healthBarRoot.activeSelf);
         Assert.True(e.healthFill.fillAmount < 0.5f);
-        Assert.Equal(97f, Stats.currentHealth);
+        Assert.Equal(97f, Stats.currentHealth, 0.1f); // 3, grown a little since the start
         Do("wait 1");
         Assert.True(e.IsDead());
         Assert.Equal(20, Stats.currentExp);
@@ -242,15 +242,14 @@ public class WorldTests : Play
     public void EnemyLosesTheTrailAndWalksHome()
     {
         StartAndSkipOpening();
-        EnemyAI e = Foe(0);
+        EnemyAI e = Foe(0); // 10 away: inside its aggro radius of 12
         Vector3 home = e.transform.position;
-        Walk(home.x - 15f, home.z);
-        Assert.Empty(Combat.combatQueue);
-        e.myData.aggroRadius = 20f; // notices from afar, runs at the player before any dash
-        Do("wait 1.5");
+        Walk(home.x - 11.5f, home.z); // out of dash reach: it runs after the player
+        Do("wait 0.5");
         Assert.Contains(e, Combat.combatQueue);
         Assert.True(e.alertIcon.activeSelf);
-        Assert.True(home.x - e.transform.position.x > 3f);
+        Assert.True(home.x - e.transform.position.x > 1f);
+        Assert.False(Stats.isInCombat);
         Walk(home.x - 60f, home.z);
         Do("wait 3");
         Assert.Empty(Combat.combatQueue);
@@ -259,6 +258,41 @@ public class WorldTests : Play
         Do("wait 1");
         Assert.Equal(rest, e.transform.position);
         Assert.False(e.alertIcon.activeSelf);
+        int sounds = AudioManager.Instance.sfxSource.oneShotCount;
+        Walk(home.x - 11.5f, home.z); // noticed again: the alert sounds once
+        Assert.Equal(sounds + 1, AudioManager.Instance.sfxSource.oneShotCount);
+        Assert.Equal("sfx_alert", AudioManager.Instance.sfxSource.lastOneShot.name);
+        NoExceptions();
+    }
+
+    [Fact]
+    public void RobbersSpawnedLaterOpenAtFullHealthAndHitHarder()
+    {
+        StartAndSkipOpening();
+        Snail.transform.position = Player.position - 1000f * Vector3.right; // kept out of the way
+        Do("wait 120");
+        EnemyAI e = Foe(0);
+        Assert.InRange(e.currentMaxHealth, 50f, 51f); // 30 + 10 a minute
+        Assert.Equal(e.currentMaxHealth, e.currentHealth);
+        Approach(e);
+        Do("wait 1.2");
+        Assert.InRange(100f - Stats.currentHealth, 5f, 5.1f); // 3 + 1 a minute
+        NoExceptions();
+    }
+
+    [Fact]
+    public void QueuedRobbersHoldTheirSlotsThroughALongDuel()
+    {
+        StartAndSkipOpening();
+        Stats.maxHealth = Stats.currentHealth = 1000f;
+        Snail.transform.position = Player.position - 1000f * Vector3.right;
+        EnemyAI[] group = Foe(2).transform.parent.GetComponentsInChildren<EnemyAI>();
+        Do("wait 3");
+        EnemyAI first = Combat.currentTarget;
+        foreach (EnemyAI e in group.Where(e => e != first)) // side slots 12 and 16 from the player
+            Assert.Equal(8f + 4f * Combat.combatQueue.IndexOf(e), Mathf.Abs(e.transform.position.x - Player.position.x), 0.5f);
+        Until(() => group.All(e => e.IsDead()), 60f);
+        Assert.Equal(3, Stats.questKills);
         NoExceptions();
     }
 
