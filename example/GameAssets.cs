@@ -221,12 +221,12 @@ static class GameAssets
         NpcEvents[2].stages[0].refuseRewardItem = Item("任务纪念信");
     }
 
-    static EntertainmentProject Project(string name, MiniGameType type, long cost, float time, float sanity, string desc)
+    static EntertainmentProject Project(string name, MiniGameType type, long cost, float time, float sanity, string desc, int pass = 15, int perfect = 35)
     {
         return new EntertainmentProject
         {
             projectName = name, icon = Art.Sprite("project_" + name), cost = cost, timeCost = time,
-            sanityReward = sanity, description = desc, gameType = type, passScore = 15, perfectScore = 35,
+            sanityReward = sanity, description = desc, gameType = type, passScore = pass, perfectScore = perfect,
         };
     }
 
@@ -234,10 +234,10 @@ static class GameAssets
     {
         Projects = new List<EntertainmentProject>
         {
-            Project("网吧包夜", MiniGameType.InternetCafe, 500_000, 5f, 20f, "开黑到天亮"),
+            Project("网吧包夜", MiniGameType.InternetCafe, 500_000, 5f, 20f, "开黑到天亮", 4, 7), // a ball every 0.3-0.8 s: at least 7 in 5 s
             Project("健身房私教", MiniGameType.Gym, 1_000_000, 5f, 10f, "撸铁提升属性"),
             Project("疯狂星期四", MiniGameType.KFC, 300_000, 4f, 15f, "V 我 50"),
-            Project("洗浴中心", MiniGameType.Bathhouse, 2_000_000, 6f, 30f, "搓澡按摩一条龙"),
+            Project("洗浴中心", MiniGameType.Bathhouse, 2_000_000, 6f, 30f, "搓澡按摩一条龙", 5, 9), // three zones a sweep, about four sweeps
             Project("清吧小酌", MiniGameType.Bar, 800_000, 5f, 20f, "微醺刚刚好"),
             Project("摩天轮", MiniGameType.FerrisWheel, 600_000, 6f, 25f, "在最高处看风景"),
             Project("发呆", MiniGameType.None, 0, 3f, 5f, "什么也不做"),

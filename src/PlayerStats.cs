@@ -13,6 +13,7 @@ public class PlayerStats : MonoBehaviour
     public float currentHealth = 100f;
     public float maxSanity = 100f;
     public float currentSanity = 100f;
+    public float sanityDecayPerSecond = 0.4f; // 精神值随时间流失，娱乐中不流失（约 3 分钟降到三成）
 
     [Header("财富与等级")]
     public long money = 10000000000L; // 开局身家百亿
@@ -72,6 +73,7 @@ public class PlayerStats : MonoBehaviour
 
         if (isStunned && Time.time >= stunEndTime) isStunned = false;
         if (!isDead) currentPlayTime += Time.deltaTime;
+        if (!isDead && !isEntertaining) ModifySanity(-sanityDecayPerSecond * Time.deltaTime);
     }
 
     public void ModifyHealth(float amount)

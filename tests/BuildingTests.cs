@@ -70,7 +70,7 @@ public class BuildingTests : Play
         Assert.False(Stats.isEntertaining);
         Assert.True(Display.enabled);
         Assert.True(Stats.GetComponent<Collider>().enabled);
-        Assert.Equal(60f, Stats.currentSanity);
+        Assert.Equal(60f, Stats.currentSanity, 0.5f); // no loss while inside
         Assert.Equal(1, Stats.questGymVisits);
         AssertGymBoost(offer, 1);
         NoExceptions();
@@ -109,15 +109,16 @@ public class BuildingTests : Play
         Do("wait 5");
         Assert.Contains("精神值 +5", Text("MiniGameResultText"));
         Do("wait 2.5");
-        Assert.Equal(15f, Stats.currentSanity);
+        Assert.Equal(15f, Stats.currentSanity, 0.5f);
         AssertGymBoost(offer, 0);
+        float before = Stats.currentSanity;
         Do("key E", "click FacilityStartButton");
         Punch(35);
         Do("wait 5");
         Assert.Contains("完美发挥", Text("MiniGameResultText"));
         Assert.Contains("精神值 +20", Text("MiniGameResultText"));
         Do("wait 2.5");
-        Assert.Equal(35f, Stats.currentSanity);
+        Assert.Equal(before + 20f, Stats.currentSanity, 0.5f);
         Assert.Equal(2, Stats.questGymVisits);
         AssertGymBoost(offer, 2);
         NoExceptions();
@@ -132,13 +133,13 @@ public class BuildingTests : Play
         Do("key E", "click FacilityStartButton", "wait 2.9");
         Assert.True(Stats.isEntertaining);
         Do("wait 0.2");
-        Assert.Equal(55f, Stats.currentSanity);
+        Assert.Equal(55f, Stats.currentSanity, 0.5f);
         Assert.DoesNotContain(GameAssets.SecretManuals, m => InventoryManager.Instance.HasItem(m, 1));
         InventoryManager.Instance.TryAddItem(GameAssets.Item("坤坤背带裤"));
         Do("key I", "click BagSlot0", "click BagUseButton", "key I");
         Do("key E", "click FacilityStartButton", "wait 3.1");
         Assert.Contains(GameAssets.SecretManuals, m => InventoryManager.Instance.HasItem(m, 1));
-        Assert.Equal(60f, Stats.currentSanity);
+        Assert.Equal(60f, Stats.currentSanity, 0.5f);
         NoExceptions();
     }
 
@@ -159,7 +160,7 @@ public class BuildingTests : Play
         Assert.Null(Active("MiniGamePanel"));
         Assert.Equal(money - 1_000_000, Stats.money);
         Do("wait 0.5");
-        Assert.Equal(50f, Stats.currentSanity);
+        Assert.Equal(50f, Stats.currentSanity, 0.5f);
         Assert.Equal(0, Stats.questGymVisits);
         Assert.True(AudioManager.Instance.bgmSource.isPlaying); // the chase music goes on
         NoExceptions();
@@ -193,7 +194,7 @@ public class BuildingTests : Play
         Assert.Contains("精神值 +30", result);
         Do("wait 2.5");
         Assert.Null(Active("MiniGamePanel"));
-        Assert.Equal(40f, Stats.currentSanity);
+        Assert.Equal(40f, Stats.currentSanity, 0.5f);
         NoExceptions();
     }
 
@@ -249,6 +250,31 @@ public class BuildingTests : Play
         // ferris wheel: always the middle tier, whatever the score
         Assert.Equal(1, RunGame(MiniGameType.FerrisWheel, "FerrisGame", 1f, () => { }));
         Assert.Null(Active("MiniGamePanel"));
+        NoExceptions();
+    }
+
+    [Fact]
+    public void CafeAndBathhouseCanBePassedAndPlayedPerfectly()
+    {
+        StartAndSkipOpening();
+        The<SnailController>().transform.position = Player.position - 1000f * Vector3.right; // the four games outlast its approach
+        // clicks up to `balls` of the balls that appear
+        int Cafe(int balls) => RunGame(MiniGameType.InternetCafe, "CafeGame", 5f, () =>
+        {
+            for (int f = 0; f < 300 && Active("CafeGame") != null && Score < balls; f++) Do(Active("Ball") != null ? "click Ball" : "wait 0.0167");
+        });
+        // presses whenever the slider is on an open zone, up to `hits` times
+        int Bath(int hits) => RunGame(MiniGameType.Bathhouse, "BathGame", 6f, () =>
+        {
+            for (int f = 0; f < 360 && Active("BathGame") != null && Score < hits; f++)
+            {
+                float v = Games.bathProgressBar.value;
+                bool onZone = Games.bathTargetZones.Any(z => z.color.a < 1f && Mathf.Abs(z.rectTransform.anchoredPosition.x / 600f + 0.5f - v) < 0.05f);
+                Do(onZone ? "pointer 960 100" : "wait 0.0167");
+            }
+        });
+        Assert.Equal((1, 2), (Cafe(4), Cafe(99)));
+        Assert.Equal((1, 2), (Bath(5), Bath(99)));
         NoExceptions();
     }
 

@@ -189,11 +189,11 @@ public class MenuTests : Play
         Assert.Equal(1, Player.Find("VehicleContainer").childCount);
 
         PlayerStats s0 = Stats; PlayerCombat c0 = s0.GetComponent<PlayerCombat>(); PlayerControllerWASD m0 = s0.GetComponent<PlayerControllerWASD>();
-        var was = new { s0.maxHealth, s0.currentHealth, s0.maxSanity, s0.currentSanity, s0.money, s0.level, s0.currentExp, s0.maxExpToNextLevel,
+        var was = new { s0.maxHealth, s0.currentHealth, s0.maxSanity, s0.money, s0.level, s0.currentExp, s0.maxExpToNextLevel,
             s0.hasBoughtFirstItem, c0.baseDamage, c0.baseAttackRate, c0.currentDamage, m0.baseMoveSpeed, m0.moveSpeed,
             w = inv.equippedWeapon.itemData.ItemID, k = inv.equippedSkin.itemData.ItemID, v = inv.equippedVehicle.itemData.ItemID,
             bag = string.Join(",", inv.inventoryArray.Select(x => x == null ? "-" : x.itemData.ItemID + "x" + x.amount)) };
-        float playTime = s0.currentPlayTime;
+        float playTime = s0.currentPlayTime, sanity = s0.currentSanity;
         Vector3 pos = Player.position, snail = Snail.position;
         string chunks = Chunks(), stores = Stores();
 
@@ -204,12 +204,13 @@ public class MenuTests : Play
 
         PlayerStats s1 = Stats; PlayerCombat c1 = s1.GetComponent<PlayerCombat>(); PlayerControllerWASD m1 = s1.GetComponent<PlayerControllerWASD>();
         inv = InventoryManager.Instance;
-        var now = new { s1.maxHealth, s1.currentHealth, s1.maxSanity, s1.currentSanity, s1.money, s1.level, s1.currentExp, s1.maxExpToNextLevel,
+        var now = new { s1.maxHealth, s1.currentHealth, s1.maxSanity, s1.money, s1.level, s1.currentExp, s1.maxExpToNextLevel,
             s1.hasBoughtFirstItem, c1.baseDamage, c1.baseAttackRate, c1.currentDamage, m1.baseMoveSpeed, m1.moveSpeed,
             w = inv.equippedWeapon.itemData.ItemID, k = inv.equippedSkin.itemData.ItemID, v = inv.equippedVehicle.itemData.ItemID,
             bag = string.Join(",", inv.inventoryArray.Select(x => x == null ? "-" : x.itemData.ItemID + "x" + x.amount)) };
         Assert.Equal(was, now);
         Assert.Equal(playTime, s1.currentPlayTime, 0.1f);
+        Assert.Equal(sanity, s1.currentSanity, 0.1f);
         Assert.True(Vector3.Distance(pos, Player.position) < 0.01f);
         Assert.True(Vector3.Distance(snail, Snail.position) < 0.5f);
         Assert.Equal(chunks, Chunks());

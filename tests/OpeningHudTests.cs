@@ -65,7 +65,7 @@ public class OpeningHudTests : Play
         Stats.AddExp(40);
         Do("wait 0.1");
         Assert.Equal(0.5f, Fill("HealthFill"));
-        Assert.Equal(0.8f, Fill("SanityFill"));
+        Assert.Equal(0.8f, Fill("SanityFill"), 0.01f);
         Assert.Equal(0.4f, Fill("ExpFill"));
         Assert.Contains(Object.FindObjectsByType<TMPro.TextMeshProUGUI>(FindObjectsSortMode.None), t => t.text == "+40 EXP");
         float d = Vector3.Distance(Player.position, Snail.position);
@@ -77,6 +77,24 @@ public class OpeningHudTests : Play
         Assert.Null(Active("InteractPrompt"));
         Do("click PauseButton");
         Assert.NotNull(Active("PausePanel"));
+        NoExceptions();
+    }
+
+    [Fact]
+    public void SanityWearsDownOverTimeUntilTheWarningShows()
+    {
+        StartAndSkipOpening();
+        Assert.True(Stats.currentSanity > 99.8f); // the opening froze it
+        Do("key D 10");
+        Assert.Equal(96f, Stats.currentSanity, 0.2f); // 0.4 a second
+        Do("click PauseButton", "wait 3");
+        Assert.Equal(96f, Stats.currentSanity, 0.2f);
+        Do("click ResumeButton");
+        Stats.ModifySanity(30.2f - Stats.currentSanity);
+        Do("wait 0.1");
+        Assert.Null(Active("LowSanityWarning"));
+        Do("wait 1");
+        Assert.NotNull(Active("LowSanityWarning"));
         NoExceptions();
     }
 
@@ -176,9 +194,11 @@ public class OpeningHudTests : Play
         Do("wait 0.05");
         Assert.InRange(Alpha("HealthOverlay"), 0.5f * (1f - 0.15f / 0.35f) - 0.001f, 1f - 0.15f / 0.35f + 0.001f);
         Assert.True(Pulse("HealthOverlay").isPlaying);
-        Stats.ModifySanity(-90f);
+        Stats.ModifySanity(15.2f - Stats.currentSanity);
         Do("wait 0.05");
         Assert.True(Alpha("SanityOverlay") > 0f);
+        Assert.False(Pulse("SanityOverlay").isPlaying);
+        Do("wait 1"); // worn below the critical 15%: the whispers start
         Assert.True(Pulse("SanityOverlay").isPlaying);
         Stats.ModifyHealth(100f);
         Do("wait 0.05");
@@ -203,9 +223,9 @@ public class OpeningHudTests : Play
         Assert.True(Alpha("HealthOverlay") > 0f);
         Assert.True(Pulse("HealthOverlay").isPlaying);
         Assert.Equal(0f, Alpha("SanityOverlay"));
-        Stats.ModifySanity(-60f); // 20%: fog without whispers
+        Stats.ModifySanity(20f - Stats.currentSanity); // 20%: fog without whispers
         Do("wait 0.05");
-        Assert.Equal(1f - 0.2f / 0.3f, Alpha("SanityOverlay"), 3);
+        Assert.Equal(1f - 0.2f / 0.3f, Alpha("SanityOverlay"), 0.001f);
         Assert.False(Pulse("SanityOverlay").isPlaying);
         Stats.ModifyHealth(-10f);
         Do("wait 0.05");
@@ -224,7 +244,8 @@ public class OpeningHudTests : Play
         Do("key A 0.3", "key F1");
         Assert.NotNull(Active("DebugPanelUI"));
         Do("click DebugHealthButton", "click DebugSanityButton", "click DebugAttackButton", "click DebugSpeedButton", "click DebugLevelButton", "click DebugItemsButton");
-        Assert.Equal((110f, 110f, 110f, 110f), (Stats.maxHealth, Stats.currentHealth, Stats.maxSanity, Stats.currentSanity));
+        Assert.Equal((110f, 110f, 110f), (Stats.maxHealth, Stats.currentHealth, Stats.maxSanity));
+        Assert.Equal(110f, Stats.currentSanity, 0.5f); // less what has worn off since
         PlayerCombat combat = Stats.GetComponent<PlayerCombat>();
         Assert.Equal((15f, 15f), (combat.baseDamage, combat.currentDamage));
         Assert.Equal(15f, Stats.GetComponent<PlayerControllerWASD>().moveSpeed);
