@@ -218,27 +218,6 @@ public class WorldTests : Play
     }
 
     [Fact]
-    public void QueuedEnemiesDuelOneAtATime()
-    {
-        StartAndSkipOpening();
-        Debug("DebugAttackButton", "DebugAttackButton", "DebugAttackButton", "DebugAttackButton"); // one punch each
-        EnemyAI[] pair = Foe(1).transform.parent.GetComponentsInChildren<EnemyAI>();
-        Approach(pair[0]);
-        Until(() => pair.Any(e => e.healthBarRoot.activeSelf), 2f);
-        EnemyAI first = Combat.currentTarget, second = pair.First(e => e != first);
-        Assert.Equal(1, Combat.combatQueue.IndexOf(second));
-        Assert.False(second.healthBarRoot.activeSelf);
-        Until(() => first.IsDead(), 2f);
-        Assert.True(Stats.isInCombat);
-        Until(() => second.healthBarRoot.activeSelf, 2f);
-        Until(() => second.IsDead(), 2f);
-        Assert.False(Stats.isInCombat);
-        Assert.Equal(2, Stats.questKills);
-        Assert.Equal(50, Stats.currentExp);
-        NoExceptions();
-    }
-
-    [Fact]
     public void EnemyLosesTheTrailAndWalksHome()
     {
         StartAndSkipOpening();
@@ -281,17 +260,23 @@ public class WorldTests : Play
     }
 
     [Fact]
-    public void QueuedRobbersHoldTheirSlotsThroughALongDuel()
+    public void QueuedRobbersHoldTheirSlotsAndDuelInTurn()
     {
         StartAndSkipOpening();
-        Stats.maxHealth = Stats.currentHealth = 1000f;
+        Stats.maxHealth = Stats.currentHealth = 1000f; // a long duel
         Snail.transform.position = Player.position - 1000f * Vector3.right;
         EnemyAI[] group = Foe(2).transform.parent.GetComponentsInChildren<EnemyAI>();
         Do("wait 3");
         EnemyAI first = Combat.currentTarget;
-        foreach (EnemyAI e in group.Where(e => e != first)) // side slots 12 and 16 from the player
+        foreach (EnemyAI e in group.Where(e => e != first)) // waiting at side slots 12 and 16 from the player
+        {
             Assert.Equal(8f + 4f * Combat.combatQueue.IndexOf(e), Mathf.Abs(e.transform.position.x - Player.position.x), 0.5f);
+            Assert.False(e.healthBarRoot.activeSelf);
+        }
+        Until(() => first.IsDead(), 10f);
+        Assert.True(Stats.isInCombat);
         Until(() => group.All(e => e.IsDead()), 60f);
+        Assert.False(Stats.isInCombat);
         Assert.Equal(3, Stats.questKills);
         NoExceptions();
     }
