@@ -175,6 +175,8 @@ static class Commands
             if (!img.enabled || !img.gameObject.activeInHierarchy) continue;
             else if (img.name == "Icon" && img.sprite != null && img.color.a > 0f) // a slot's item
                 output.WriteLine($"{img.transform.parent.name}: [{img.sprite.name}]");
+            else if (img.name.StartsWith("BathZone")) // a bathhouse target, in slider units on its 600-wide bar
+                output.WriteLine($"{img.name} at {(img.rectTransform.anchoredPosition.x / 600f + 0.5f).ToString("F2", CultureInfo.InvariantCulture)}{(img.color.a < 1f ? "" : " (hit)")}");
             else if (img.GetComponent<ScreenDamage>() != null) // a vitals overlay
                 output.WriteLine($"{img.name} alpha {img.color.a.ToString("F2", CultureInfo.InvariantCulture)}");
             else if (img.fillAmount < 1f || Ui.Bars.Contains(img))
