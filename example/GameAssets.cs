@@ -234,7 +234,7 @@ static class GameAssets
     {
         Projects = new List<EntertainmentProject>
         {
-            Project("网吧包夜", MiniGameType.InternetCafe, 500_000, 5f, 20f, "开黑到天亮", 4, 7), // a ball every 0.3-0.8 s: at least 7 in 5 s
+            Project("网吧包夜", MiniGameType.InternetCafe, 500_000, 5f, 20f, "开黑到天亮", 4, 7), // a ball every 0.3-0.8 s: about nine in 5 s
             Project("健身房私教", MiniGameType.Gym, 1_000_000, 5f, 10f, "撸铁提升属性"),
             Project("疯狂星期四", MiniGameType.KFC, 300_000, 4f, 15f, "V 我 50"),
             Project("洗浴中心", MiniGameType.Bathhouse, 2_000_000, 6f, 30f, "搓澡按摩一条龙", 5, 9), // three zones a sweep, about four sweeps
