@@ -177,8 +177,8 @@ static class Commands
                 output.WriteLine($"{img.transform.parent.name}: [{img.sprite.name}]");
             else if (img.name.StartsWith("BathZone")) // a bathhouse target, in slider units on its 600-wide bar
                 output.WriteLine($"{img.name} at {(img.rectTransform.anchoredPosition.x / 600f + 0.5f).ToString("F2", CultureInfo.InvariantCulture)}{(img.color.a < 1f ? "" : " (hit)")}");
-            else if (img.GetComponent<ScreenDamage>() != null) // a vitals overlay
-                output.WriteLine($"{img.name} alpha {img.color.a.ToString("F2", CultureInfo.InvariantCulture)}");
+            else if (img.GetComponent<ScreenDamage>() is ScreenDamage sd) // a vitals overlay and its pulse sound
+                output.WriteLine($"{img.name} alpha {img.color.a.ToString("F2", CultureInfo.InvariantCulture)}{(sd.pulseSound != null && sd.pulseSound.isPlaying ? $", {sd.pulseSound.clip.name} playing" : "")}");
             else if (img.fillAmount < 1f || Ui.Bars.Contains(img))
             {
                 int n = Mathf.RoundToInt(Mathf.Clamp01(img.fillAmount) * 10);

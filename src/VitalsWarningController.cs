@@ -124,8 +124,7 @@ public class VitalsWarningController : MonoBehaviour
         {
             float san_percent = playerStats.currentSanity / playerStats.maxSanity;
 
-            // Zero sanity also falls to the clearing branch, not full fog.
-            if (san_percent <= lowSanityThreshold && playerStats.currentSanity > 0)
+            if (san_percent <= lowSanityThreshold)
             {
                 // Example: threshold 0.3, sanity 0.075 gives alpha 0.75.
                 float baseAlpha = 1f - (san_percent / lowSanityThreshold);

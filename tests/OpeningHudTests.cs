@@ -206,6 +206,16 @@ public class OpeningHudTests : Play
         Assert.False(Active("HealthOverlay").GetComponent<Image>().enabled);
         Assert.False(Pulse("HealthOverlay").isPlaying);
         Assert.True(Pulse("SanityOverlay").isPlaying);
+        Stats.ModifySanity(-Stats.currentSanity); // worn to 0: full fog, still whispering
+        Do("wait 0.05");
+        float depth = Active("SanityOverlay").GetComponent<ScreenDamage>().pulseDepth;
+        Assert.InRange(Alpha("SanityOverlay"), 1f - depth - 0.001f, 1f);
+        Assert.True(Active("SanityOverlay").GetComponent<Image>().enabled);
+        Assert.True(Pulse("SanityOverlay").isPlaying);
+        Stats.ModifySanity(100f);
+        Do("wait 0.05");
+        Assert.Equal(0f, Alpha("SanityOverlay"));
+        Assert.False(Pulse("SanityOverlay").isPlaying);
         NoExceptions();
     }
 
