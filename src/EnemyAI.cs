@@ -59,6 +59,9 @@ public class EnemyAI : MonoBehaviour
             agent.updateUpAxis = false;   
         }
         
+        // 读档还原的敌人在 Start 之前已被写入存档血量，新生成的为 0
+        float savedHealth = currentHealth;
+
         // 【核心修改：记录生成蜗仔的游戏分钟数】
         if (myData != null)
         {
@@ -81,7 +84,7 @@ public class EnemyAI : MonoBehaviour
         // 记录生成点，并按难度系数设置血量
         spawnPoint = transform.position;
         currentMaxHealth *= myData.difficultyMultiplier;
-        currentHealth = currentMaxHealth;
+        currentHealth = savedHealth > 0 ? savedHealth : currentMaxHealth;
 
         GameObject playerObj = GameObject.FindGameObjectWithTag("Player");
         if (playerObj != null)

@@ -357,6 +357,7 @@ public class MapManager : MonoBehaviour
                 // 还原怪物状态
                 foreach (var eData in cData.enemies)
                 {
+                    if (eData.curHP <= 0) continue; // 存档时已倒下的敌人不再复活
                     // Every prefab under Resources/Enemies must carry an EnemyAI with myData set,
                     // or this lookup throws.
                     GameObject enemyPrefab = System.Array.Find(allEnemyPrefabs, p => p.GetComponent<EnemyAI>().myData.enemyID == eData.enemyID);

@@ -235,6 +235,34 @@ public class MenuTests : Play
         NoExceptions();
     }
 
+    [Fact]
+    public void ContinueKeepsARobbersWoundsAndLeavesTheFallenOneDead()
+    {
+        StartAndSkipOpening();
+        Snail.position = Player.position - 1000f * Vector3.right;
+        EnemyAI[] Robbers() => Object.FindObjectsByType<EnemyAI>(FindObjectsInactive.Exclude, FindObjectsSortMode.None)
+            .Where(e => e.GetComponentInParent<MapManager>() != null).OrderBy(e => Vector3.Distance(e.transform.position, Player.position)).ToArray();
+        EnemyAI[] before = Robbers();
+        EnemyAI hurt = before[0], fallen = before[1];
+        hurt.TakeDamage(12f); // as a thrown item does
+        fallen.TakeDamage(1000f);
+        long money = Stats.money;
+        float health = hurt.currentHealth;
+        Vector3 at = hurt.transform.position;
+        SaveToMenu(); // within the fallen one's 2 s on the ground
+        Do("click ContinueButton", "wait 0.05");
+        EnemyAI[] after = Robbers();
+        Assert.Equal(before.Length - 1, after.Length);
+        EnemyAI again = after.Single(e => Vector3.Distance(e.transform.position, at) < 0.5f);
+        Assert.Equal(health, again.currentHealth);
+        Assert.True(again.currentHealth < again.currentMaxHealth);
+        Assert.Equal(money, Stats.money);
+        Do("key F1", "click DebugEnemy0", "key F1", "wait 0.05"); // a robber spawned afterwards opens at full health
+        EnemyAI fresh = Object.FindObjectsByType<EnemyAI>(FindObjectsInactive.Exclude, FindObjectsSortMode.None).Single(e => e.GetComponentInParent<MapManager>() == null);
+        Assert.Equal(fresh.currentMaxHealth, fresh.currentHealth);
+        NoExceptions();
+    }
+
     // 22
     [Fact]
     public void PauseMenuFreezesResumesAndSavesOnReturn()
