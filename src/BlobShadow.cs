@@ -33,12 +33,12 @@ public class BlobShadow : MonoBehaviour
         // 2. 阴影黑魔法：不管父物体怎么缩放或翻转(localScale 变负数)，
         // 我们用 Mathf.Abs 强行取绝对值(取正数)，确保影子不变形、不翻转！
         Vector3 pScale = parentTransform.lossyScale;
-        // Forces each local scale axis to be positive; the parent's lossyScale is read but not
-        // used in the result.
+        // Each local axis takes the sign of the parent's world scale, so the world scale stays
+        // positive.
         transform.localScale = new Vector3(
-            Mathf.Abs(transform.localScale.x),
-            Mathf.Abs(transform.localScale.y),
-            Mathf.Abs(transform.localScale.z)
+            Mathf.Abs(transform.localScale.x) * Mathf.Sign(pScale.x),
+            Mathf.Abs(transform.localScale.y) * Mathf.Sign(pScale.y),
+            Mathf.Abs(transform.localScale.z) * Mathf.Sign(pScale.z)
         );
     }
 }

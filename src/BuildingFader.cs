@@ -76,8 +76,8 @@ public class BuildingFader : MonoBehaviour
                 {
                     foreach (var spine in invalidSpines)
                     {
-                        // Each released entry lowers the building count by one, so several stale
-                        // renderers from one character can empty it early.
+                        // The building count is lowered once after both loops, so several stale
+                        // renderers from one character do not empty it early.
                         ReleaseSpine(spine);
                     }
                 }
@@ -99,6 +99,9 @@ public class BuildingFader : MonoBehaviour
                         ReleaseSprite(spr);
                     }
                 }
+
+                // 同一帧失效的渲染器只算一次离开
+                if (invalidSpines != null || invalidSprites != null) UpdateBuildingAlpha();
             }
         }
     }
@@ -247,6 +250,12 @@ public class BuildingFader : MonoBehaviour
             if (spr != null) ForceReleaseSprite(spr);
         }
         localSpritesInside.Clear();
+
+        if (charactersInThisBuilding > 0)
+        {
+            charactersInThisBuilding = 0;
+            FadeBuilding(buildingOriginalAlpha);
+        }
     }
 
     private void ReleaseSpine(SkeletonAnimation spine)
@@ -254,13 +263,12 @@ public class BuildingFader : MonoBehaviour
         if (localSpinesInside.Remove(spine))
         {
             ForceReleaseSpine(spine);
-            UpdateBuildingAlpha();
         }
     }
 
     /// <summary>
     /// Renderers missing from the dictionary are ignored. At 0 the count and the stored color are
-    /// both dropped, so the next fade stores a fresh color.
+    /// both dropped, so the next fade stores a fresh color; a destroyed renderer is not restored.
     /// </summary>
     private void ForceReleaseSpine(SkeletonAnimation spine)
     {
@@ -270,7 +278,7 @@ public class BuildingFader : MonoBehaviour
             if (globalSpineFadeCount[spine] <= 0)
             {
                 // 恢复不透明度
-                var fader = spine.GetComponentInParent<PlayerRenderTextureFader>();
+                var fader = spine != null ? spine.GetComponentInParent<PlayerRenderTextureFader>() : null;
                 if (fader != null)
                 {
                     fader.SetAlpha(1f);
@@ -291,7 +299,6 @@ public class BuildingFader : MonoBehaviour
         if (localSpritesInside.Remove(spr))
         {
             ForceReleaseSprite(spr);
-            UpdateBuildingAlpha();
         }
     }
 
@@ -303,7 +310,7 @@ public class BuildingFader : MonoBehaviour
             if (globalSpriteFadeCount[spr] <= 0)
             {
                 // 恢复不透明度
-                spr.color = globalSpriteColors[spr];
+                if (spr != null) spr.color = globalSpriteColors[spr];
                 globalSpriteFadeCount.Remove(spr);
                 globalSpriteColors.Remove(spr);
             }
@@ -314,8 +321,9 @@ public class BuildingFader : MonoBehaviour
     {
         charactersInThisBuilding--;
         // Clamped so that extra releases cannot leave a negative count, which would stop the next
-        // enter from fading the building.
-        if (charactersInThisBuilding <= 0)
+        // enter from fading the building. Once no renderer is left inside, the count is dropped
+        // too, so characters that went stale in the same frame cannot keep it faded.
+        if (charactersInThisBuilding <= 0 || (localSpinesInside.Count == 0 && localSpritesInside.Count == 0))
         {
             charactersInThisBuilding = 0;
             FadeBuilding(buildingOriginalAlpha);

@@ -31,17 +31,18 @@ public class BulletProjectile : MonoBehaviour
         }
 
         Vector3 aimPos = target.position + new Vector3(0, 0.5f, 0);
-        Vector3 dirToAim = (aimPos - transform.position).normalized;
-        // Zeroing y after normalising keeps flight flat, so horizontal speed drops when the target
-        // is far above or below.
+        Vector3 dirToAim = aimPos - transform.position;
+        // Zeroing y before normalising keeps flight flat at full speed when the target is above or
+        // below.
         dirToAim.y = 0f;
+        dirToAim = dirToAim.normalized;
 
         // 子弹在水平面上追踪目标
         transform.Translate(dirToAim * speed * Time.deltaTime, Space.World);
 
-        // Distance includes the height difference, so a target more than 0.5 units higher or lower
-        // is never reached and only the 3 s lifetime ends the bullet.
-        if (Vector3.Distance(transform.position, aimPos) < 0.5f)
+        // Measured on the ground plane like the flight, so a target higher or lower than the bullet
+        // is still reached.
+        if (Vector3.Distance(transform.position, new Vector3(aimPos.x, transform.position.y, aimPos.z)) < 0.5f)
         {
             // 到达目标后销毁，伤害不在此处结算
             Destroy(gameObject);

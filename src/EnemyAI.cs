@@ -139,8 +139,9 @@ public class EnemyAI : MonoBehaviour
         {
             if (playerTransform != null)
             {
-                Vector3 directionAway = (transform.position - playerTransform.position).normalized;
+                Vector3 directionAway = transform.position - playerTransform.position;
                 directionAway.y = 0f;
+                directionAway = directionAway.normalized;
                 // Normalizing a zero vector gives zero, so overlapping positions fall back to
                 // fleeing along +X.
                 if (directionAway == Vector3.zero) directionAway = Vector3.right;

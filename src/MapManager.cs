@@ -130,9 +130,8 @@ public class MapManager : MonoBehaviour
                 // --- 核心内存优化：FIFO 销毁 ---
                 if (sleepingChunks.Count > maxSleepingChunks)
                 {
-                    // A woken tile keeps its queue entry, so the dequeued position may no longer
-                    // be sleeping; the ContainsKey check then skips it and this pass drops
-                    // nothing.
+                    // A woken tile leaves the queue, so the dequeued position is the oldest
+                    // sleeping one.
                     Vector2Int oldestPos = sleepingOrder.Dequeue();
                     if (sleepingChunks.ContainsKey(oldestPos))
                     {
@@ -180,7 +179,8 @@ public class MapManager : MonoBehaviour
         {
             GameObject chunk = sleepingChunks[gridPos];
             chunk.SetActive(true); // 唤醒
-            // Its position is left in sleepingOrder; see the eviction step in UpdateMapChunks.
+            // Its position leaves sleepingOrder too, so eviction never dequeues a woken tile.
+            sleepingOrder = new Queue<Vector2Int>(System.Linq.Enumerable.Where(sleepingOrder, p => p != gridPos));
             sleepingChunks.Remove(gridPos);
             activeChunks.Add(gridPos, chunk);
             return;
@@ -317,8 +317,11 @@ public class MapManager : MonoBehaviour
     {
         // 1. 清空当前环境
         foreach (GameObject chunk in activeChunks.Values) Destroy(chunk);
+        foreach (GameObject chunk in sleepingChunks.Values) Destroy(chunk);
         activeChunks.Clear();
         sleepingChunks.Clear();
+        sleepingOrder.Clear();
+        chunkSpawnRecord.Clear(); // 旧区块的NPC已随之销毁，存档不还原NPC
 
         // 加载所有怪物预制体以备手工反序列化使用
         GameObject[] allEnemyPrefabs = Resources.LoadAll<GameObject>("Enemies");

@@ -110,7 +110,6 @@ public class PlayerCombat : MonoBehaviour
         yield return new WaitForSeconds(delay);
         if (weapon != null)
         {
-            // The weapon sound plays only for these two names; any other weapon makes no sound.
             if (weapon.itemName == "火麒麟")
             {
                 AudioManager.Instance.PlaySFX(weapon.fireSFX, 1.0f);
@@ -118,6 +117,10 @@ public class PlayerCombat : MonoBehaviour
             else if (weapon.itemName == "沙漠之鹰")
             {
                 // 主要是用雷吼之声替换空气波
+                AudioManager.Instance.PlaySFX(weapon.fireSFX, 1.0f);
+            }
+            else
+            {
                 AudioManager.Instance.PlaySFX(weapon.fireSFX, 1.0f);
             }
         }

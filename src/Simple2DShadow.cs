@@ -14,7 +14,7 @@ public class Simple2DShadow : MonoBehaviour
     public Color shadowColor = new Color(0f, 0f, 0f, 0.4f);
     
     [Tooltip("影子的缩放 (比如把 Y 轴调小可以形成压扁的透视感)")]
-    private Vector3 shadowScale = new Vector3(1f, 0.5f, 0.5f);
+    public Vector3 shadowScale = new Vector3(1f, 0.5f, 0.5f);
     
     [Tooltip("层级偏移，-1 代表永远垫在建筑下面")]
     public int sortingOrderOffset = -1;

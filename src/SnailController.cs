@@ -47,6 +47,7 @@ public class SnailController : MonoBehaviour
     private float snailMoveSoundTimer = 0f; // 移动音效节流计时器
 
     private float currentSpeedMultiplier = 1f; // 用于脑浆技能临时减速
+    private Coroutine statusRoutine;
 
     // ==========================================
     // 内部运行时变量
@@ -137,10 +138,11 @@ public class SnailController : MonoBehaviour
         // units per second.
         currentSpeed = (baseSpeed + (aliveTime * speedAcceleration)) * currentSpeedMultiplier;
 
-        Vector3 dir = (player.position - transform.position).normalized;
-        // The y component is zeroed after normalizing, so any height difference makes the
-        // horizontal step shorter than currentSpeed.
+        Vector3 dir = player.position - transform.position;
+        // The y component is zeroed before normalizing, so a height difference does not shorten
+        // the horizontal step.
         dir.y = 0f;
+        dir = dir.normalized;
         transform.Translate(dir * currentSpeed * Time.deltaTime, Space.World);
 
         if (spine != null)
@@ -234,10 +236,11 @@ public class SnailController : MonoBehaviour
         else if (other.CompareTag("NPC") || other.CompareTag("Enemy"))
         {
             // 计算从蜗牛指向目标的单位方向
-            Vector3 pushBackDir = (other.transform.position - transform.position).normalized;
-            // Flattened after normalizing, so the push vector is shorter than unit length when the
-            // target is above or below.
+            Vector3 pushBackDir = other.transform.position - transform.position;
+            // Flattened before normalizing, so the push vector keeps unit length when the target is
+            // above or below.
             pushBackDir.y = 0f; // 压平方向向量，防止被弹飞到天上
+            pushBackDir = pushBackDir.normalized;
 
             // 获取交互基类（NPC通常挂载此脚本）
             InteractableBase interactable = other.GetComponent<InteractableBase>();
@@ -290,8 +293,9 @@ public class SnailController : MonoBehaviour
         // ==========================================
         // Act 1: 玩家冲刺拉开距离
         // ==========================================
-        Vector3 dashDir = (player.position - transform.position).normalized;
+        Vector3 dashDir = player.position - transform.position;
         dashDir.y = 0f;
+        dashDir = dashDir.normalized;
         // If the two positions coincide horizontally, normalizing gives a zero vector, so the dash
         // falls back to +x.
         if (dashDir == Vector3.zero) dashDir = Vector3.right; 
@@ -455,9 +459,8 @@ public class SnailController : MonoBehaviour
                     // 触手被清理光了，玩家转头全心攻击蜗牛本体
                     currentHealth -= playerCombat.currentDamage;
                     
-                    // IsDead reads the state, which is still Combat here, so this is false even
-                    // when this hit was lethal.
-                    playerCombat.TriggerAttackVisualsBoss(transform, IsDead());
+                    // The state is still Combat here, so a lethal hit is read from the health.
+                    playerCombat.TriggerAttackVisualsBoss(transform, currentHealth <= 0f);
                 }
             }
 
@@ -603,12 +606,13 @@ public class SnailController : MonoBehaviour
     // 应用状态的外部接口 (例如被玩家脑浆子弹减速)
     public void ApplyStatus(float speedMult, float duration)
     {
-        StartCoroutine(StatusRoutine(speedMult, duration));
+        if (statusRoutine != null) StopCoroutine(statusRoutine);
+        statusRoutine = StartCoroutine(StatusRoutine(speedMult, duration));
     }
 
     /// <summary>
-    /// Overlapping calls share one multiplier, so the first routine to finish restores 1 even if a
-    /// later effect is still running.
+    /// Overlapping calls share one multiplier; a new effect stops the running routine, so an
+    /// earlier timer cannot restore 1 while a later effect is still running.
     /// </summary>
     private IEnumerator StatusRoutine(float speedMult, float duration)
     {

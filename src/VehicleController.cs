@@ -181,8 +181,8 @@ public class VehicleController : MonoBehaviour
 
         // ================= 2. 实时获取移动状态与朝向 =================
         float moveMag = moveScript.movement.magnitude;
-        // Full velocity magnitude, vertical part included.
-        float horizVel = rb.linearVelocity.magnitude;
+        // Ground-plane speed; a fall or slope does not count as driving.
+        float horizVel = new Vector3(rb.linearVelocity.x, 0f, rb.linearVelocity.z).magnitude;
         float velX = rb.linearVelocity.x;
 
         // 同步车辆机身翻转

@@ -334,8 +334,16 @@ public class BuildingTests : Play
         Do("wait 0.1");
         Assert.Equal(1f, body.color.a, 3);
         Assert.Equal(1f, spine.skeleton.A, 3);
+        Do("key F1", "click DebugNPC1", "key F1");
+        NormalNPC other = Near<NormalNPC>(Player.position + 10 * Vector3.right);
+        other.transform.position = new Vector3(-2f, 0.5f, 65f);
+        Do("wait 0.1");
+        Object.Destroy(other.gameObject); // destroyed inside: let go without touching it
+        Do("wait 0.1");
+        NoExceptions();
 
         Walk(0f, 55f);
+        Assert.Equal(1f, wall.color.a, 3);
         Walk(2.9f, 63f);
         The<SnailController>().transform.position = new Vector3(5.8f, 0.5f, 63f);
         Do("wait 0.1");

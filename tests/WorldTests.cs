@@ -443,10 +443,10 @@ public class WorldTests : Play
         Assert.NotEqual(Quaternion.identity, foe.transform.rotation);
         Assert.True(Quaternion.Angle(Quaternion.Euler(90f, 0f, 0f), shadow.rotation) < 0.1f);
 
-        GameObject high = new GameObject("Target");
-        high.transform.position = Player.position + new Vector3(5f, 3f, 0f);
+        GameObject far = new GameObject("Target");
+        far.transform.position = Player.position + new Vector3(500f, 0f, 0f); // out of reach in 3 s
         GameObject b1 = Object.Instantiate(GameAssets.BulletPrefab, Player.position, Quaternion.identity);
-        b1.GetComponent<BulletProjectile>().Setup(high.transform, 1f);
+        b1.GetComponent<BulletProjectile>().Setup(far.transform, 1f);
         GameObject b2 = Object.Instantiate(GameAssets.BulletPrefab, Player.position, Quaternion.identity);
         b2.GetComponent<BulletProjectile>().Setup(foe.transform, 1f);
         Do("wait 2");

@@ -8,16 +8,23 @@ namespace UnityEngine
         // awoken: Awake ran. running: live in an active object (and, for a Behaviour, enabled; OnEnable ran).
         internal bool awoken, started, running;
 
-        public GameObject gameObject => go;
-        public Transform transform => go?.transform;
+        // A destroyed component throws on access, as in Unity.
+        GameObject Live => destroyed ? throw new MissingReferenceException($"The object of type '{GetType().Name}' has been destroyed but you are still trying to access it.") : go;
+        public GameObject gameObject => Live;
+        public Transform transform => Live?.transform;
         public override string name { get => go != null ? go.name : base.name; set { if (go != null) go.name = value; else base.name = value; } }
         public bool CompareTag(string tag) => go.CompareTag(tag);
 
-        public T GetComponent<T>() => go.GetComponent<T>();
-        public T[] GetComponents<T>() => go.GetComponents<T>();
-        public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>(bool includeInactive = false) => go.GetComponentInParent<T>(includeInactive);
+        public T GetComponent<T>() => Live.GetComponent<T>();
+        public T[] GetComponents<T>() => Live.GetComponents<T>();
+        public T GetComponentInChildren<T>(bool includeInactive = false) => Live.GetComponentInChildren<T>(includeInactive);
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => Live.GetComponentsInChildren<T>(includeInactive);
+        public T GetComponentInParent<T>(bool includeInactive = false) => Live.GetComponentInParent<T>(includeInactive);
+    }
+
+    public class MissingReferenceException : System.Exception
+    {
+        public MissingReferenceException(string message) : base(message) { }
     }
 
     public class Behaviour : Component
