@@ -86,8 +86,9 @@ public class GameOverController : MonoBehaviour
             yield return null;
         }
 
-        // The last step can overshoot t past 1, so alpha is set exactly at the end.
+        // The last step can overshoot t past 1, so alpha and position are set exactly at the end.
         canvasGroup.alpha = 1;
+        activePanel.localPosition = Vector3.zero;
     }
 
     public void FinalExitToMenu()

@@ -128,7 +128,7 @@ public class HUDController : MonoBehaviour
         float elapsed = 0f;
         float startAlpha = cg.alpha;
         // 加速消失（0.2秒淡出）
-        while (elapsed < 0.4f)
+        while (elapsed < 0.2f)
         {
             elapsed += Time.deltaTime;
             cg.alpha = Mathf.Lerp(startAlpha, 0f, elapsed / 0.2f);
@@ -179,7 +179,7 @@ public class HUDController : MonoBehaviour
                 // 如果当前头像没有绑定玩家的 Spine 数据，隐藏原生图片并启用 Spine 头像
                 if (playerSpinePortrait.skeletonDataAsset != playerStats.playerSkeletonData)
                 {
-                    playerPortraitImage.gameObject.SetActive(false);
+                    if (playerPortraitImage != null) playerPortraitImage.gameObject.SetActive(false);
                     playerSpinePortrait.gameObject.SetActive(true);
 
                     playerSpinePortrait.skeletonDataAsset = playerStats.playerSkeletonData;

@@ -140,11 +140,11 @@ public class InventoryManager : MonoBehaviour
         }
 
         // Clicking an equipment slot unequips into cell 0; if cell 0 is taken, the first empty
-        // cell is used instead.
-        if (weaponSlotBtn != null) weaponSlotBtn.onClick.AddListener(() => UnequipItemToSpecificSlot(ItemData.ItemCategory.Weapon, 0));
-        if (skinSlotBtn != null) skinSlotBtn.onClick.AddListener(() => UnequipItemToSpecificSlot(ItemData.ItemCategory.Skin, 0));
+        // cell is used instead, and a click never swaps with the item in cell 0.
+        if (weaponSlotBtn != null) weaponSlotBtn.onClick.AddListener(() => UnequipItemToSpecificSlot(ItemData.ItemCategory.Weapon, 0, false));
+        if (skinSlotBtn != null) skinSlotBtn.onClick.AddListener(() => UnequipItemToSpecificSlot(ItemData.ItemCategory.Skin, 0, false));
         if (vehicleSlotBtn != null)
-            vehicleSlotBtn.onClick.AddListener(() => UnequipItemToSpecificSlot(ItemData.ItemCategory.Vehicle, 0));
+            vehicleSlotBtn.onClick.AddListener(() => UnequipItemToSpecificSlot(ItemData.ItemCategory.Vehicle, 0, false));
         floatingMenu.SetActive(false);
         inventoryPanel.SetActive(false);
 
@@ -371,7 +371,7 @@ public class InventoryManager : MonoBehaviour
     }
 
     //  【核心重构】：脱下装备时，清空装备槽，并把物品送入你拖拽瞄准的背包格子里
-    private void UnequipItemToSpecificSlot(ItemData.ItemCategory category, int targetInvIndex)
+    private void UnequipItemToSpecificSlot(ItemData.ItemCategory category, int targetInvIndex, bool swapOnSameCategory = true)
     {
         InventorySlotData unequipSlot = null;
 
@@ -396,7 +396,7 @@ public class InventoryManager : MonoBehaviour
         {
             // 【情况A：手上已经穿了衣服，又把脱下的这件拖到了另一件上面】
             // 这就变成了“换装”动作。
-            if (inventoryArray[targetInvIndex].itemData.category == category)
+            if (swapOnSameCategory && inventoryArray[targetInvIndex].itemData.category == category)
             {
                 // Dropping an unequipped item onto another item of the same category is treated as
                 // a swap: the target is equipped, and EquipItemFromSlot puts the old one into that

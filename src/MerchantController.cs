@@ -286,10 +286,13 @@ public class MerchantController : MonoBehaviour
             else if (i < backpackItems.Length && backpackItems[i] != null && backpackItems[i].itemData != null)
             {
                 iconImage.sprite = backpackItems[i].itemData.icon;
-                // Only the listed items get a set size here; other backpack icons keep whatever
-                // size the slot last had, unlike the store grid which resets them to native size.
+                // The listed items get a set size; other backpack icons go back to native size, as in
+                // the store grid.
                 if (backpackItems[i].itemData.itemName == "兰博基尼" || backpackItems[i].itemData.itemName == "AE86" || backpackItems[i].itemData.itemName == "铁皮车" || backpackItems[i].itemData.itemName == "小米跑车") {
                     iconImage.rectTransform.sizeDelta = shopInvSlotSize * lamboScaleMultiplier;
+                }
+                else {
+                    iconImage.SetNativeSize();
                 }
                 iconImage.color = Color.white;
                 if (amountText != null)

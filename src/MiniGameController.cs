@@ -120,9 +120,11 @@ public class MiniGameController : MonoBehaviour
         currentProject = project;
         onGameFinished = callback;
         onGetRewardText = getRewardText;
-        // Score and active flag are reset before the coroutine starts so Update and button
-        // handlers see a fresh game.
+        // Score, timer and active flag are reset before the coroutine starts so Update and button
+        // handlers see a fresh game; a timer left by a forced stop would let Update run during the
+        // countdown.
         currentScore = 0;
+        gameTimer = 0f;
         isGameActive = true;
 
         miniGamePanel.SetActive(true);

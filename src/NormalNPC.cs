@@ -150,8 +150,14 @@ public void Initialize(NPCEventData data)
             case NPCTaskType.SubmitItem:
                 // 检查背包里有没有足够数量的该种道具 (使用你项目中刚写过的 InventoryManager)
                 return InventoryManager.Instance.HasItem(stage.requiredItem, (int)stage.requiredAmount);
+
+            case NPCTaskType.KillEnemies:
+                return stats.questKills >= stage.requiredAmount; // 击杀数够不够
+
+            case NPCTaskType.VisitGym:
+                return stats.questGymVisits >= stage.requiredAmount; // 健身次数够不够
         }
-        // Any task type not handled above, such as kills or gym visits, counts as met here.
+        // Any task type not handled above counts as met here.
         return true;
     }
 // 玩家在对话框内按下“接受/支付”或者“拒绝/离开”后的回调处理
@@ -174,10 +180,6 @@ public void Initialize(NPCEventData data)
                 if (currentStage.taskType == NPCTaskType.SubmitItem)
                     InventoryManager.Instance.ConsumeSpecificItem(currentStage.requiredItem, (int)currentStage.requiredAmount);
 
-                // 离开后发放补偿道具 (示例：发放一个任务纪念信)
-                if (currentStage.refuseRewardItem != null)
-                    InventoryManager.Instance.TryAddItem(currentStage.refuseRewardItem);
-
                 // Advancing also starts the cooldown and, on the first stage, sets the active
                 // chain ID.
                 NPCProgressionManager.AdvanceNPCStage(myData.uniqueID);
@@ -192,9 +194,12 @@ public void Initialize(NPCEventData data)
         }
         else
         {
-            // 玩家拒绝：仅仅弹出拒绝对话，什么都不扣不加
+            // 玩家拒绝：弹出拒绝对话，什么都不扣，只发放补偿道具
             UIManager.Instance.ShowResultText(currentStage.refuseText, () =>
             {
+                // 离开后发放补偿道具 (示例：发放一个任务纪念信)
+                if (currentStage.refuseRewardItem != null)
+                    InventoryManager.Instance.TryAddItem(currentStage.refuseRewardItem);
                 NPCProgressionManager.UpdateInteractionTime(myData.uniqueID); // 拒绝后开启90秒冷却
                 VanishAllSameNPCs(myData.uniqueID);
                 Time.timeScale = 1f; // 恢复游戏时间，NPC离开

@@ -163,6 +163,9 @@ public class BuildingTests : Play
         Assert.Equal(50f, Stats.currentSanity, 0.5f);
         Assert.Equal(0, Stats.questGymVisits);
         Assert.True(AudioManager.Instance.bgmSource.isPlaying); // the chase music goes on
+        Games.StartGame(GameAssets.Projects.Find(p => p.gameType == MiniGameType.KFC), null, t => { });
+        Do("key F", "key F", "wait 3.6"); // pressed during the countdown
+        Assert.Equal("分数: 0", Text("MiniGameScore"));
         NoExceptions();
     }
 

@@ -223,10 +223,14 @@ public class ShopTests : Play
         Assert.Null(Inv.equippedWeapon);
         Assert.Equal("大砍刀", Cell(0).itemData.itemName);
         Assert.Equal(5f, Combat.currentDamage, 3);
+        Do("drag BagSlot1 EquipWeaponSlot", "click EquipWeaponSlot"); // cell 0 holds a weapon: the first free cell
+        Assert.Null(Inv.equippedWeapon);
+        Assert.Equal("大砍刀", Cell(0).itemData.itemName);
+        Assert.Equal("沙漠之鹰", Cell(1).itemData.itemName);
 
         Do("drag BagSlot0 EquipWeaponSlot");
         Add("营养快线", 98);
-        Add("大砍刀", 22); // full
+        Add("大砍刀", 23); // full
         Do("click EquipWeaponSlot");
         Assert.Equal("大砍刀", Inv.equippedWeapon.itemData.itemName);
         Do("click BagSlot2", "click BagDropButton");

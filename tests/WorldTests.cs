@@ -140,15 +140,22 @@ public class WorldTests : Play
         Assert.Equal(1, Stats.money);
         Assert.True(NPCProgressionManager.IsInCooldown("XiongEr", 10f));
         Assert.Equal("", NPCProgressionManager.activeNPCChainID);
+        MeetNpc(1); // Kobe asks for a gym visit first
+        Do("key E", "click DialogueNextButton", "click DialoguePlayerNextButton");
+        Assert.False(Active("AcceptButton").GetComponent<Button>().interactable);
+        Do("click RefuseButton", "click DialoguePlayerNextButton");
 
-        ItemData cabbage = GameAssets.Item("大白菜");
+        ItemData cabbage = GameAssets.Item("大白菜"), letter = GameAssets.Item("任务纪念信");
         Inv.TryAddItem(cabbage); Inv.TryAddItem(cabbage);
         Stats.questKills = 3;
+        MeetNpc(2);
+        Do("key E", "click DialogueNextButton", "click DialoguePlayerNextButton", "click RefuseButton", "click DialoguePlayerNextButton");
+        Assert.True(Inv.HasItem(letter, 1)); // the refusal is compensated
         MeetNpc(2);
         Debug("DebugNPC1"); // Kobe waits out of reach
         Do("key E", "click DialogueNextButton", "click DialoguePlayerNextButton", "click AcceptButton", "click DialoguePlayerNextButton");
         Assert.False(Inv.HasItem(cabbage, 1));
-        Assert.True(Inv.HasItem(GameAssets.Item("任务纪念信"), 1));
+        Assert.False(Inv.HasItem(letter, 2));
         Assert.Equal(1, NPCProgressionManager.GetNPCStage("ShuShu"));
         Assert.Equal("ShuShu", NPCProgressionManager.activeNPCChainID);
         Assert.Equal(0, Stats.questKills);
