@@ -9,7 +9,7 @@ namespace UnityEngine
         internal bool awoken, started, running;
 
         // A destroyed component throws on access, as in Unity.
-        GameObject Live => destroyed ? throw new MissingReferenceException($"The object of type '{GetType().Name}' has been destroyed but you are still trying to access it.") : go;
+        GameObject Live => destroyed ? throw new MissingReferenceException(GetType().Name + " is destroyed") : go;
         public GameObject gameObject => Live;
         public Transform transform => Live?.transform;
         public override string name { get => go != null ? go.name : base.name; set { if (go != null) go.name = value; else base.name = value; } }
