@@ -34,12 +34,12 @@ public class AudioManager : MonoBehaviour
     private int currentRelaxedIndex = 0;
     public bool autoBGMEnabled = true;
 
-    // 💡 核心：自动追踪目标
+    // 自动追踪目标
     private Transform playerTarget;
     private Transform snailTarget;
     private PlayerCombat playerCombat;
 
-    private bool isGroupCombatActive = false; // 💡 新增：阶段性战斗锁
+    private bool isGroupCombatActive = false; // 阶段性战斗锁
 
     void Awake()
     {
@@ -69,7 +69,7 @@ public class AudioManager : MonoBehaviour
             if (s != null) snailTarget = s.transform;
         }
 
-        // 2. 💡 阶段性战斗判定修正：
+        // 2. 阶段性战斗判定：
         if (playerCombat != null)
         {
             // Combat music turns on only when a current target exists and off only when the queue
@@ -128,7 +128,7 @@ public class AudioManager : MonoBehaviour
     /// </summary>
     public void StartGlobalPlaylist() { autoBGMEnabled = true; currentBGMState = BGMState.None; }
 
-    public void PlaySFX(AudioClip clip, float volumeMultiplier = 1f) // 💡 新增音量乘法系数
+    public void PlaySFX(AudioClip clip, float volumeMultiplier = 1f) // 音量乘法系数
     {
         if (clip == null) return;
         // 乘一下全局音效音量和传入的系数

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-// 不再强制 RequireComponent，让脚本更自由
+// 不强制 RequireComponent，让脚本更自由
 public class BlobShadow : MonoBehaviour
 {
     [Header("对齐设置")]

@@ -114,7 +114,7 @@ public class BuildingFader : MonoBehaviour
         // Snails are ignored entirely unless allowSnailFade is set.
         if (isSnail && !allowSnailFade) return;
 
-        // ✅ 只要是角色、敌人、NPC、或满足蜗牛条件的物体，就触发半透明
+        // 只要是角色、敌人、NPC、或满足蜗牛条件的物体，就触发半透明
         if (collision.CompareTag("Player") || collision.CompareTag("Enemy") || 
             collision.CompareTag("NPC") || isSnail)
         {
@@ -134,7 +134,7 @@ public class BuildingFader : MonoBehaviour
                         globalSpineColors[spine] = startColor;
                         globalSpineFadeCount[spine] = 1;
                         
-                        // 优先使用 RenderTexture 屏蔽淡出，不再直接调 skeleton.A
+                        // 优先使用 RenderTexture 屏蔽淡出，有 fader 时不直接调 skeleton.A
                         var fader = spine.GetComponentInParent<PlayerRenderTextureFader>();
                         // The restore in ForceReleaseSpine must take the same branch. A
                         // fader-driven spine never has skeleton.A changed.
@@ -340,14 +340,14 @@ public class BuildingFader : MonoBehaviour
         }
     }
 
-    // 供外部调用，强制清空所有独立门板引用的残留状态
+    // 供外部调用，强制清空所有 BuildingFader 实例的残留状态
     public static void DisableCharacterFadesForBoss()
     {
         isBossFightActive = true;
         var allFaders = Object.FindObjectsByType<BuildingFader>(FindObjectsInactive.Include, FindObjectsSortMode.None);
         foreach (var fader in allFaders)
         {
-            // 立即释放这架独立门里的所有人的半透状态
+            // 立即释放这个 BuildingFader 里所有人的半透状态
             foreach (var spine in fader.localSpinesInside)
             {
                 if (spine != null) fader.ForceReleaseSpine(spine);

@@ -5,7 +5,7 @@ using Spine.Unity;
 using System;
 
 /// <summary>
-/// 控制 NPC 对话流程的 UI 表现层 (王者 PK 视觉升级版)
+/// 控制 NPC 对话流程的 UI 表现层
 /// 负责展示对话、处理玩家响应，并应用自定义的视觉样式。
 /// </summary>
 public class DialogueController : MonoBehaviour
@@ -97,7 +97,7 @@ public class DialogueController : MonoBehaviour
             PlayerStats stats = UIManager.Instance.hudController.playerStats;
             if (stats != null)
             {
-                // --- 臻美重置：在右侧界面强制使用静态立绘，确保完美对齐 ---
+                // 在右侧界面强制使用静态立绘，确保完美对齐
                 if (playerSpineGraphic != null) playerSpineGraphic.gameObject.SetActive(false); 
                 
                 if (playerPortraitImage != null) {
@@ -257,7 +257,7 @@ public class DialogueController : MonoBehaviour
         else
         {
             // 对话结束，显示选项
-            // --- 排查修复：彻底封死按钮交互 ---
+            // 彻底封死按钮交互
             if (continueButton != null) continueButton.gameObject.SetActive(false);
             if (playerContinueButton != null) playerContinueButton.gameObject.SetActive(false);
             

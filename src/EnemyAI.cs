@@ -62,7 +62,7 @@ public class EnemyAI : MonoBehaviour
         // 读档还原的敌人在 Start 之前已被写入存档血量，新生成的为 0
         float savedHealth = currentHealth;
 
-        // 【核心修改：记录生成蜗仔的游戏分钟数】
+        // 记录生成蜗仔的游戏分钟数
         if (myData != null)
         {
             // 将当前游戏时间从 秒转换为 分钟
@@ -97,7 +97,7 @@ public class EnemyAI : MonoBehaviour
 
     void Update()
     {
-        // 【核心修改】：让血条正常显示，不会再缩回去
+        // 血条仅在战斗状态显示，并刷新填充比例
         if (healthBarRoot != null)
         {
             bool shouldShow = (currentState == State.Combat);
@@ -134,7 +134,7 @@ public class EnemyAI : MonoBehaviour
 
         UpdateAnimationsAndFacing();
 
-        // 【修改：Flee 状态下，成群结队飞速飘逸溜走】
+        // Flee 状态下，成群结队飞速飘逸溜走
         if (currentState == State.Flee)
         {
             if (playerTransform != null)
@@ -162,7 +162,7 @@ public class EnemyAI : MonoBehaviour
         // positioning there.
         if (playerTransform == null || currentState == State.Combat || agent == null) return;
 
-        // 【核心修复】：如果蜗仔被箱子/矿井物理弹飞，导致林地代理脱离了平面，先强制复位
+        // 如果蜗仔被箱子/矿井物理弹飞，导致林地代理脱离了平面，先强制复位
         if (!agent.isOnNavMesh)
         {
             agent.velocity = Vector3.zero;
@@ -183,7 +183,7 @@ public class EnemyAI : MonoBehaviour
         float distanceToPlayerCenter = Vector2.Distance(enemyPos, playerPos);
 
         // ==========================================
-        // 【核心追加：计算与玩家贴脸时的精准真实距离】
+        // 计算与玩家贴脸时的精准真实距离
         // ==========================================
         float interactionDistance = Vector3.Distance(transform.position, playerTransform.position);
         Collider playerCollider = playerTransform.GetComponent<Collider>();
@@ -202,12 +202,12 @@ public class EnemyAI : MonoBehaviour
                 // is not stunned.
                 if (distanceToPlayerCenter <= myData.aggroRadius && !playerStats.isStunned)
                 {
-                    // 【核心：发现玩家瞬间触发严厉的快速警戒音效！】
+                    // 发现玩家瞬间触发严厉的快速警戒音效！
                     if (myData.alertSFX != null)
                     {
                         AudioManager.Instance.PlaySFX(myData.alertSFX, 1.0f);
                     }
-                    // 【新增：触发头上的警戒提示表情】
+                    // 触发头上的警戒提示表情
                     if (alertIcon != null)
                     {
                         alertIcon.SetActive(true);
@@ -222,7 +222,7 @@ public class EnemyAI : MonoBehaviour
             case State.Chase:
                 if (agent.isStopped) agent.isStopped = false;
 
-                // 【修正：使用玩家表面距离来判断脱战】
+                // 使用玩家表面距离来判断脱战
                 if (interactionDistance > myData.aggroRadius * 1.5f && playerCombat.currentTarget != this)
                 {
                     playerCombat.RemoveFromCombatQueue(this);
@@ -241,7 +241,7 @@ public class EnemyAI : MonoBehaviour
                 Vector2 targetSpawnPos = new Vector2(spawnPoint.x, spawnPoint.z);
                 float pathDist = Vector2.Distance(enemyPos, targetSpawnPos);
 
-                // 【核心修改：调低 return 状态到达寻路点的判定门槛】
+                // return 状态到达寻路点的判定门槛
                 // 如果离终点小于 3.0f（比贴脸更近），或者仅剩最后一小段时卡住了，才判定到家
                 if (!agent.pathPending && (pathDist <= 3.0f || (pathDist <= 6.0f && agent.velocity.magnitude < 0.4f)))
                 {
@@ -499,7 +499,7 @@ public class EnemyAI : MonoBehaviour
             playerCombat.RemoveFromCombatQueue(this);
         }
 
-        // 【第 5 步追加：死亡时斩断身体，禁止再触发战局扣血计费】
+        // 死亡时斩断身体，禁止再触发战局扣血计费
         if (agent != null && agent.isOnNavMesh)
         {
             agent.isStopped = true;
@@ -510,7 +510,7 @@ public class EnemyAI : MonoBehaviour
 
         playerStats.ModifyMoney(myData.rewardMoney);
         playerStats.AddExp(myData.rewardExp);
-        playerStats.questKills++; // 【核心新增：只有蜗仔自然战死在战局中，才增加常规击杀数】
+        playerStats.questKills++; // 只有蜗仔自然战死在战局中，才增加常规击杀数
 
         // 死亡动画处理
         if (spine != null)
@@ -766,7 +766,7 @@ public class EnemyAI : MonoBehaviour
         
     }
 
-    // 【被玩家攻击延迟调用的扣血逻辑（增加了零血拦截）】
+    // 被玩家攻击延迟调用的扣血逻辑（含零血拦截）
     private IEnumerator ApplyPlayerDamageDelayed(float damage, float delay)
     {
         yield return new WaitForSeconds(delay);

@@ -87,12 +87,12 @@ public class EntertainmentBuilding : InteractableBase
         StartCoroutine(ProcessEntertainment(project, player, stats));
     }
 
-    // <--- 完全匹配 WASD 脚本的双层渲染器隐藏方案 --->
+    // <--- 双层渲染器隐藏方案 --->
     private void SetPlayerVisualsActive(GameObject player, bool isActive)
     {
         if (player == null) return;
 
-        // 你的项目里既有 2D SpriteRenderer，也有 3D MeshRenderer
+        // 项目里既有 2D SpriteRenderer，也有 3D MeshRenderer
         SpriteRenderer sr = player.GetComponentInChildren<SpriteRenderer>();
         if (sr != null) sr.enabled = isActive;
 

@@ -4,7 +4,7 @@ using TMPro;
 using System;
 
 /// <summary>
-/// 娱乐设施交互控制器 (键位/皮肤同步优化)
+/// 娱乐设施交互控制器
 /// 负责管理娱乐设施的选择界面逻辑。
 /// </summary>
 public class FacilityController : MonoBehaviour
@@ -54,7 +54,7 @@ public class FacilityController : MonoBehaviour
         if (UIManager.Instance != null && UIManager.Instance.hudController != null) {
             PlayerStats stats = UIManager.Instance.hudController.playerStats;
             if (stats != null) {
-                // --- 臻美重置：娱乐界面强制使用静态立绘，确保完美对齐 ---
+                // 娱乐界面强制使用静态立绘，确保完美对齐
                 if (playerSpineGraphic != null) playerSpineGraphic.gameObject.SetActive(false); 
                 
                 if (playerPortraitImage != null) {
@@ -84,7 +84,7 @@ public class FacilityController : MonoBehaviour
         onEntertainmentSelected = callback; 
         currentProject = project;
         
-        // 3. 动态计算效果展示文字 (增加项目说明)
+        // 3. 动态计算效果展示文字 (含项目说明)
         string effectType = (project.sanityReward >= 0) ? "恢复" : "消耗";
         float effectAmount = Mathf.Abs(project.sanityReward);
         

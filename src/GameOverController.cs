@@ -5,7 +5,7 @@ using UnityEngine.SceneManagement;
 using System.Collections;
 
 /// <summary>
-/// 胜利与失败结算控制器 (双风格完美契合版)
+/// 胜利与失败结算控制器 (双风格)
 /// 负责显示结算面板、播放动画并提供退出返回主菜单的功能。
 /// </summary>
 public class GameOverController : MonoBehaviour

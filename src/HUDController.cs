@@ -40,7 +40,7 @@ public class HUDController : MonoBehaviour
     public Image sanityFill;
     public Image expFill;
 
-    [Header("蜗牛警告系统 (保持不变)")]
+    [Header("蜗牛警告系统")]
     public TextMeshProUGUI warningDistanceText;
     public RectTransform warningArrow;
 
@@ -48,7 +48,7 @@ public class HUDController : MonoBehaviour
     public Transform player;
     public Transform snail;
 
-    // --- 核心修改：暴露玩家数据给外部使用 ---
+    // --- 暴露玩家数据给外部使用 ---
     public PlayerStats playerStats { get; private set; }
 
     [Header("交互提示 UI")]

@@ -61,7 +61,7 @@ public abstract class InteractableBase : MonoBehaviour
 
         if (exclamationSprite != null) exclamationSprite.gameObject.SetActive(false);
 
-        // 💡 核心修改：直接在此处禁用组件！
+        // 直接在此处禁用组件！
         // 因为这段代码是建筑实例里的代码，禁用它不会影响游戏里其他的建筑！
         this.enabled = false; 
 

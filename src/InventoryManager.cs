@@ -10,7 +10,7 @@ public class InventoryManager : MonoBehaviour
 {
     public static InventoryManager Instance;
 
-    [Header("核心数据 (重构为定长数组)")]
+    [Header("核心数据 (定长数组)")]
     public InventorySlotData[] inventoryArray;
     public int maxGridSlots = 25;
 
@@ -134,7 +134,7 @@ public class InventoryManager : MonoBehaviour
             {
                 // Clears every listener on the return button first so that it only toggles the
                 // backpack.
-                rBtn.onClick.RemoveAllListeners(); // 【新增】：强制擦除外部残留的死锁
+                rBtn.onClick.RemoveAllListeners(); // 强制清除外部残留的监听
                 rBtn.onClick.AddListener(ToggleInventory);
             }
         }
@@ -190,7 +190,7 @@ public class InventoryManager : MonoBehaviour
             ToggleInventory();
     }
 
-    // [修复]：尝试往背包添加物品
+    // 尝试往背包添加物品
     public bool TryAddItem(ItemData item)
     {
         // 1. 优先堆叠进入已有的消耗品格子
@@ -201,7 +201,7 @@ public class InventoryManager : MonoBehaviour
             {
                 if (inventoryArray[i] != null && inventoryArray[i].CanAdd(item, 1))
                 {
-                    // 【加这行】看看到底哪个格子满了，字符串打印
+                    // 打印正在堆叠的格子与数量
                     Debug.Log($"格索引 {i}: 物品={inventoryArray[i].itemData.itemName}, 数量={inventoryArray[i].amount}");
 
                     inventoryArray[i].AddAmount(1);
@@ -211,18 +211,18 @@ public class InventoryManager : MonoBehaviour
             }
         }
 
-        //  【增加这段】：如果有指定的购买格子，优先放过去
+        // 如果有指定的购买格子，优先放过去
         if (pendingBuyTargetIndex >= 0 && pendingBuyTargetIndex < maxGridSlots && inventoryArray[pendingBuyTargetIndex] == null)
         {
             inventoryArray[pendingBuyTargetIndex] = new InventorySlotData(item, 1);
             // Cleared as soon as it is used so a later pickup can't land in a cell chosen for an
             // earlier purchase.
-            pendingBuyTargetIndex = -1; // 【关键重置】：放完立刻清除标记，不准遗留！
+            pendingBuyTargetIndex = -1; // 放完立刻清除标记，不准遗留！
             if (inventoryPanel.activeSelf) RefreshUI();
             return true;
         }
 
-        //  【增加清理】：如果程序走到这里，说明没能放到指定格子（被挤了），也要重置标记！
+        // 如果程序走到这里，说明没能放到指定格子（被挤了），也要重置标记！
         pendingBuyTargetIndex = -1;
 
         // 2. 寻找空格子 (包含：不可堆叠物、装备、或没有空间的消耗品)
@@ -241,10 +241,10 @@ public class InventoryManager : MonoBehaviour
         return false;
     }
 
-    // [修复]：处理拖拽逻辑的入口
+    // 处理拖拽逻辑的入口
     public void HandleDragDrop(DragDropSlot source, DragDropSlot target)
     {
-        // --- 【全新逻辑 1】：从商店拖出物品到背包 ---
+        // --- 从商店拖出物品到背包 ---
         if (source.type == DragDropSlot.SlotType.Merchant && target.type == DragDropSlot.SlotType.Inventory)
         {
             if (MerchantController.Instance != null)
@@ -342,7 +342,7 @@ public class InventoryManager : MonoBehaviour
 
             if (playerStats != null) playerStats.playerPortrait = itemToEquip.icon;
         }
-        // --- 核心修改：处理载具装备 ---
+        // --- 处理载具装备 ---
         else if (itemToEquip.category == ItemData.ItemCategory.Vehicle)
         {
             if (equippedVehicle != null && equippedVehicle.itemData != null) oldEquipSlot = equippedVehicle;
@@ -370,7 +370,7 @@ public class InventoryManager : MonoBehaviour
         UpdateStatsText();
     }
 
-    //  【核心重构】：脱下装备时，清空装备槽，并把物品送入你拖拽瞄准的背包格子里
+    // 脱下装备时，清空装备槽，并把物品送入你拖拽瞄准的背包格子里
     private void UnequipItemToSpecificSlot(ItemData.ItemCategory category, int targetInvIndex, bool swapOnSameCategory = true)
     {
         InventorySlotData unequipSlot = null;
@@ -490,7 +490,7 @@ public class InventoryManager : MonoBehaviour
     /// </summary>
     public void SwitchTab(ItemData.ItemCategory newTab) { showAllItems = false; currentTab = newTab; RefreshUI(); }
 
-    // [核心修复]：将数据直接写入左侧装备槽
+    // 将数据直接写入左侧装备槽
     public void RefreshUI()
     {
         // Every refresh closes the floating menu and clears the selection, so an index picked
@@ -575,7 +575,7 @@ public class InventoryManager : MonoBehaviour
             }
         }
 
-        // --- 核心修改：载具槽刷新 ---
+        // --- 载具槽刷新 ---
         if (vehicleSlotIcon != null)
         {
             bool active = equippedVehicle != null && equippedVehicle.itemData != null;
@@ -637,7 +637,7 @@ public class InventoryManager : MonoBehaviour
         dropButton.onClick.RemoveAllListeners();
         dropButton.onClick.AddListener(DropSelectedItem);
 
-        //  新增：显示右侧详情面板
+        // 显示右侧详情面板
         if (itemDetailPanel != null) itemDetailPanel.SetActive(true);
         if (itemDetailNameText != null) itemDetailNameText.text = slot.itemData.itemName;
         if (itemDetailDescText != null) itemDetailDescText.text = slot.itemData.description;
@@ -683,7 +683,7 @@ public class InventoryManager : MonoBehaviour
         RefreshUI(); UpdateStatsText();
     }
 
-    // [核心修复]：消耗时针对具体索引格子减 1
+    // 消耗时针对具体索引格子减 1
     public void ConsumeItem(InventorySlotData slot)
     {
         // The slot is matched by reference, not by item, so only the exact stack that was used is
@@ -727,7 +727,7 @@ public class InventoryManager : MonoBehaviour
                 playerStats.currentHealth += (int)item.effectValue;
                 playerMove.baseMoveSpeed += item.effectValue2;
 
-                // 【修复核心点】：立刻刷新一遍动态装备属性
+                // 立刻刷新一遍动态装备属性
                 if (playerStats != null) playerStats.RecalculateEquipmentStats();
 
                 if (hud != null)
@@ -739,7 +739,7 @@ public class InventoryManager : MonoBehaviour
             case ItemData.EffectType.PermAttack:
                 playerCombat.baseDamage += item.effectValue;
 
-                // 【修复核心点】：同理，刷新装备属性
+                // 同理，刷新装备属性
                 if (playerStats != null) playerStats.RecalculateEquipmentStats();
 
                 if (hud != null) hud.ShowFloatingText($"攻击力 +{item.effectValue}", new Color(1f, 0.5f, 0f), pPos);

@@ -22,7 +22,7 @@ public class ItemData : ScriptableObject
     public ItemCategory category;
 
     [Header("道具效果 (针对'Consumable'消耗品)")]
-    public EffectType effectType; // 💡 变成下拉菜单！
+    public EffectType effectType; // 在 Inspector 中显示为下拉菜单
     
     /// <summary>
     /// Passed as the slow or stun duration when a thrown item hits the snail.
@@ -35,7 +35,7 @@ public class ItemData : ScriptableObject
     [Tooltip("主效果数值。注：金苹果这里填百分比，如填50代表恢复50%最大生命值")]
     public float effectValue = 0f;
 
-    // 💡 核心突破：你要的副效果数值（完美实现健身法则：回血 effectValue + 速度 effectValue2）
+    // 副效果数值（健身法则：回血 effectValue + 速度 effectValue2）
     [Tooltip("副效果数值。用于双属性道具（如健身法则：主属性填生命，副属性填移速）")]
     public float effectValue2 = 0f; 
     /// <summary>
@@ -47,12 +47,12 @@ public class ItemData : ScriptableObject
         None, 
         HealOverTime,     // 基础回血类：营养快线、肉类、巧克力奶
         TempSpeed,        // 基础移速类：永动机电池、有机蛋白块
-        PermMaxHP_Speed,  // 💡 双属性：健身法则（主属性加生命，副属性加速度）
+        PermMaxHP_Speed,  // 双属性：健身法则（主属性加生命，副属性加速度）
         PermAttack,       // 基础攻击类：玩具手枪、墨水桶（可做永久增益）
         PermMaxSanity,    // 基础理智类：新婚快乐、斩Q刀 (永久加上限)
-        SlowSnail,        // 💡 新增：减速蜗牛类 (如香蕉皮)
-        StunSnail,        // 💡 新增：定身蜗牛类 (如胡椒粉)
-        DamageEnemy       // 💡 新增：敌人伤害类 (如大白菜)
+        SlowSnail,        // 减速蜗牛类 (如香蕉皮)
+        StunSnail,        // 定身蜗牛类 (如胡椒粉)
+        DamageEnemy       // 敌人伤害类 (如大白菜)
     }
 
     public enum SkinEffectType { None, Overalls, LaoDa, XiongDa, HeartOfOcean }
@@ -61,7 +61,7 @@ public class ItemData : ScriptableObject
 
     [Header("装备与载具加成 (填小数，如0.1代表10%)")]
     public float attackBonusPct = 0f;     // 攻击力增幅 (例如 0.1 = 10%)
-    // 💡 新增：攻击频率增幅 (例如 0.1 = 频率快10%)
+    // 攻击频率增幅 (例如 0.1 = 频率快10%)
     public float attackRateBonusPct = 0f; 
     public float defenseBonusPct = 0f;    // 防御/减伤增幅
     public float speedBonusPct = 0f;      // 移速增幅
@@ -74,7 +74,7 @@ public class ItemData : ScriptableObject
     [Tooltip("特效生成位置偏移 (以玩家面朝右侧为基准)")]
     public Vector3 vfxOffset = new Vector3(0.8f, 0f, 0f); 
     [Tooltip("攻击音效")]
-    public AudioClip fireSFX; // 💡 新增：枪声或挥砍音效
+    public AudioClip fireSFX; // 枪声或挥砍音效
 
     [Header("物理/投掷道具专属")]
     [Tooltip("如果是投掷物或陷阱，这里放入对应的 Prefab")]

@@ -7,7 +7,7 @@ public class ItemEntity : MonoBehaviour
     private bool isFlying = false;
     private Vector3 targetDir;
 
-    // 💡 核心：用 ItemData 进行初始化！
+    // 用 ItemData 进行初始化
     public void Initialize(ItemData data, bool thrown, Vector3 targetWorldPos)
     {
         myData = data;

@@ -77,7 +77,7 @@ public class MainMenuController : MonoBehaviour
         Application.Quit();
     }
 
-    // 👇 升级：进入新游戏按钮事件
+    // 进入游戏按钮事件
     public void OnStartGameClicked()
     {
         bool hasSave = SaveManager.HasSave();
@@ -91,7 +91,7 @@ public class MainMenuController : MonoBehaviour
         SceneManager.LoadScene("GameScene");
     }
 
-    // 👇 补回失踪的重开按钮逻辑
+    // 重开按钮逻辑
     public void OnRestartGameClicked()
     {
         // The save is deleted before loading, and this cannot be undone.

@@ -127,7 +127,7 @@ public class MapManager : MonoBehaviour
                     sleepingOrder.Enqueue(chunk.Key);
                 }
 
-                // --- 核心内存优化：FIFO 销毁 ---
+                // --- 内存优化：FIFO 销毁 ---
                 if (sleepingChunks.Count > maxSleepingChunks)
                 {
                     // A woken tile leaves the queue, so the dequeued position is the oldest
@@ -259,13 +259,13 @@ public class MapManager : MonoBehaviour
     {
         if (enemyPrefabs == null || enemyPrefabs.Length == 0) return;
         int randomIndex = Random.Range(0, enemyPrefabs.Length);
-        // ✨ 地图不再控制具体怪物数量，而是生成一个空的怪物家AI容器
+        // 地图不控制具体怪物数量，只生成一个空的怪物家AI容器
         GameObject enemyGroupObj = Instantiate(enemyPrefabs[randomIndex], pos, Quaternion.identity, parent);
     }
 
     private bool SpawnNormalNPC(Transform parent, Vector3 pos, Vector2Int gridPos)
     {
-        // ✨ 逻辑大升级：舍弃随机抽盲盒，进行“按需智能生成”过滤
+        // “按需智能生成”：先过滤出当前可刷出的NPC，再从中随机挑选
         PlayerStats stats = player.GetComponent<PlayerStats>();
         List<NPCEventData> candidates = new List<NPCEventData>();
 
@@ -312,7 +312,7 @@ public class MapManager : MonoBehaviour
         return false;
     }
     
-    // ✨ 存档系统重构
+    // 存档系统：从存档还原区块
     public void InitializeFromSave(List<ChunkSaveData> savedData, Dictionary<int, ItemData> itemDict)
     {
         // 1. 清空当前环境
@@ -380,7 +380,7 @@ public class MapManager : MonoBehaviour
         if (surface != null) surface.BuildNavMesh();
     }
 
-    // Bug修复：独立的方法来更新Grid坐标，供SaveManager直接调用
+    // 独立的方法来更新Grid坐标，供SaveManager直接调用
     public void ForceSyncPlayerGridPos(Vector3 loadedPos)
     {
         int gridX = Mathf.RoundToInt(loadedPos.x / chunkSize);

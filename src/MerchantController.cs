@@ -20,7 +20,7 @@ public class MerchantController : MonoBehaviour
     public static MerchantController Instance;
 
     [Header("商人商店界面根面板")]
-    public GameObject merchantShopPanel;     // 这里现在指向 Canvas 下你新建的空物体
+    public GameObject merchantShopPanel;     // 指向 Canvas 下的商店根空物体
     public GameObject pauseButton_HUD;       // 右上角的小战斗暂停按钮
     public GameObject returnButton_FullScreen; // 在商店全屏内一直存在的返回按钮
 
@@ -193,7 +193,7 @@ public class MerchantController : MonoBehaviour
         shop_detail_Name.text = selectedItemToBuy.itemName;
         shop_detail_Description.text = selectedItemToBuy.description;
         
-        // 增加价格与余额对比提示
+        // 价格与余额对比提示
         if (playerStats != null && playerStats.money < selectedItemToBuy.cost)
         {
             shop_detail_PriceText.text = $"<color=red>价格: ${selectedItemToBuy.cost} (余额不足)</color>";

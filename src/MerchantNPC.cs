@@ -9,7 +9,7 @@ public class MerchantNPC : StoreBuilding
         // sets up.
         base.Start(); // 先跑父类保证摄像机剔除等正常
         
-        // 防止商人掉下地，加上这句防沉降
+        // 防止商人掉下地，防沉降
         if (transform.position.y <= 0.1f)
         {
             // Anything at 0.1 or below is lifted to 0.5; x and z are left unchanged.

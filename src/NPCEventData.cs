@@ -49,7 +49,7 @@ public class NPCEventData : ScriptableObject
     /// This ID is the key for all progress, cooldown and completion lookups, so instances that
     /// share an ID share one quest state.
     /// </summary>
-    public string uniqueID;    // 👈 [新增] 唯一标识符！比如 "Merchant_A"，"DoctorLee"
+    public string uniqueID;    // 唯一标识符！比如 "Merchant_A"，"DoctorLee"
 
     [Header("Spine 立绘配置 (可选)")]
     public Spine.Unity.SkeletonDataAsset skeletonDataAsset;
@@ -69,7 +69,7 @@ public class NPCEventData : ScriptableObject
 
     public string claimRewardButtonText = "收下礼物"; // 最终成功直接领取
 
-    // 👇 👇 👇 【让策划有权限去微调这个 NPC 的大小和位置坐标】 👇 👇 👇
+    // 让策划有权限去微调这个 NPC 的大小和位置坐标
     [Header("UI 立绘排版微调")]
     public float portraitScale = 1f;
     

@@ -10,7 +10,7 @@ public static class NPCProgressionManager
     // 记录每个NPC当前进行到了第几个对话阶段 (默认为0)
     private static Dictionary<string, int> npcProgress = new Dictionary<string, int>();
     
-    // 记录每个NPC上次交互的时间，用来计算你想要的1分半(90秒)强制冷却
+    // 记录每个NPC上次交互的时间，用来计算1分半(90秒)强制冷却
     private static Dictionary<string, float> lastInteractionTimes = new Dictionary<string, float>();
     
     // 记录哪些NPC已经走完了三次对话和最终阶段（彻底消失）
@@ -19,7 +19,7 @@ public static class NPCProgressionManager
     /// Set when a chain enters stage 1 and cleared on completion; an empty string means no chain is
     /// active.
     /// </summary>
-    public static string activeNPCChainID = ""; // 👈 [加这个] 记录当前哪怕是玩家正在应对任务的蜗牛ID
+    public static string activeNPCChainID = ""; // 记录当前哪怕是玩家正在应对任务的蜗牛ID
 
     // --- 状态查询接口 ---
     public static int GetNPCStage(string npcID)
@@ -53,7 +53,7 @@ public static class NPCProgressionManager
     public static void MarkNPCCompleted(string npcID)
     {
         if (!completedNPCs.Contains(npcID)) completedNPCs.Add(npcID);
-        activeNPCChainID = ""; // 👈 [加这个] 任务彻底做完，解除全局锁定
+        activeNPCChainID = ""; // 任务彻底做完，解除全局锁定
     }
 
     // 检查是否处于冷却状态 (传入策划决定的冷却时间，例如 90f秒)

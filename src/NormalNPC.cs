@@ -40,7 +40,7 @@ public class NormalNPC : InteractableBase
     
     protected override void Start()
     {
-        base.Start(); // 必须加，它会在后台偷偷去睡大觉
+        base.Start(); // 必须调用，它会隐藏感叹号提示
 
         // Spawned NPCs receive their data through Initialize before Start runs; only hand-placed
         // ones fall back to presetData.
@@ -60,7 +60,7 @@ public class NormalNPC : InteractableBase
 
 
 
-// 【核心大升级】接收预设参数
+// 接收预设参数
 public void Initialize(NPCEventData data)
 {
     myData = data;
@@ -72,7 +72,7 @@ public void Initialize(NPCEventData data)
         return;
     }
 
-    // 👈 [处理 Spine] 大地图模型数据配置
+    // 处理 Spine 大地图模型数据配置
     SkeletonAnimation spine = GetComponentInChildren<SkeletonAnimation>();
     if (spine != null && myData.skeletonDataAsset != null)
     {
@@ -91,7 +91,7 @@ public void Initialize(NPCEventData data)
             Debug.LogWarning($"<color=red>警告：NPC的Spine资源中找不到名为 {myData.initialSkin} 的皮肤！</color>");
         }
         
-        // 👈 [新增：让大地图上的蜗牛大小也受策划配置影响]
+        // 让大地图上的蜗牛大小也受策划配置影响
         spine.transform.localScale = Vector3.one * myData.mapSpineScale;
         
         // The skin change takes effect only after the slots are reset and the animation is
@@ -100,7 +100,7 @@ public void Initialize(NPCEventData data)
         spine.AnimationState.Apply(spine.Skeleton);
     }
 
-    // 👈 [处理 SpriteRenderer 空对象或精灵动图] 彻底干掉 if 嵌套的大村 bug！
+    // 处理 SpriteRenderer 空对象或精灵动图
     SpriteRenderer sr = GetComponentInChildren<SpriteRenderer>(); // 注释：这里用 GetComponentInChildren 可以自动查孙子级
     if (sr != null && myData != null && myData.npcPortrait != null)
     {
@@ -126,7 +126,7 @@ public void Initialize(NPCEventData data)
             // 先检查玩家是否具备完成任务的条件
             bool conditionMet = CheckIfConditionMet(currentStage);
 
-            // 【核心】调用剧情对话UI，把两个按钮绑定到回调里！
+            // 调用剧情对话UI，把两个按钮绑定到回调里！
             UIManager.Instance.ShowNPCDialogue(myData, currentStage, conditionMet, OnPlayerMakeChoice);
         }
         else if(currentStageIndex == myData.stages.Length)
@@ -148,7 +148,7 @@ public void Initialize(NPCEventData data)
                 return stats.money >= stage.requiredAmount; // 身上的钱够不够
                 
             case NPCTaskType.SubmitItem:
-                // 检查背包里有没有足够数量的该种道具 (使用你项目中刚写过的 InventoryManager)
+                // 检查背包里有没有足够数量的该种道具 (使用 InventoryManager)
                 return InventoryManager.Instance.HasItem(stage.requiredItem, (int)stage.requiredAmount);
 
             case NPCTaskType.KillEnemies:

@@ -14,8 +14,8 @@ public class PlayerCombat : MonoBehaviour
     public float currentDamage;
     public float currentAttackRate;
     /// <summary>
-    /// Cleared to zero so the first attack is available straight away; it is not updated in the
-    /// code shown.
+    /// Cleared to zero so the first attack is available straight away; the duel loops in EnemyAI
+    /// and SnailController advance it.
     /// </summary>
     [HideInInspector] public float nextAvailableAttackTime = 0f;
 
@@ -98,8 +98,7 @@ public class PlayerCombat : MonoBehaviour
             psc.PlayAttackAnimation(actionName, attackInterval);
         }
 
-        // 🔥 3. 注意！如果你要修改伤害发生的时刻，不要在这里写 if (timeSinceLastAttack <= ...)
-        // 直接启动协程，把武器数据和攻击间隔传进去！
+        // 🔥 3. 直接启动协程，把武器数据和攻击间隔传进去！
         StartCoroutine(VFXRoutine(weapon, target, attackInterval * 0.4f, psc));
     }
 
@@ -344,7 +343,6 @@ public class PlayerCombat : MonoBehaviour
 
         if (vcam != null) vcam.Lens.OrthographicSize = originalZoomSize;
 
-        // 🔥 确保这里的引用是 PlayerControllerWASD
         PlayerControllerWASD controller = GetComponent<PlayerControllerWASD>();
         if (controller != null) controller.enabled = true;
 

@@ -78,9 +78,9 @@ public class GameSaveData
     public int level;
     public int currentExp;
     
-    // 💡 核心新增：教程状态保存
+    // 教程状态保存
     public bool hasFinishedTutorial;  // 是否已经跳过/完成了开局教学
-    public bool hasBoughtFirstItem; // 💡 新增：是否已经采购过第一批货了
+    public bool hasBoughtFirstItem; // 是否已经采购过第一批货了
 
     [Header("动态难度与时间")]
     public float gamePlayTime;       // 存储运行时间统计
@@ -106,7 +106,7 @@ public class GameSaveData
 
     [Header("背包与进度")]
     public List<InventorySaveItem> inventoryItems = new List<InventorySaveItem>();
-    public List<NPCProgressPair> npcProgress = new List<NPCProgressPair>(); // 新的 NPC 进度
+    public List<NPCProgressPair> npcProgress = new List<NPCProgressPair>(); // NPC 进度
 
     public List<string> completedNPCs = new List<string>();
 

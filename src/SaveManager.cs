@@ -215,13 +215,13 @@ public static class SaveManager
             if (tutorial != null) { tutorial.StopAllCoroutines(); tutorial.enabled = false; TutorialManager.IsInventoryLocked = false; }
             BuildingFader.allowSnailFade = true;
 
-            // ✨ 核心修复：防止从存档进入时，螃蟹因为 UI 隐藏所执行的 FadeOutIntro 而导致 Spine 彻底变白消失！
+            // 防止从存档进入时，螃蟹因为 UI 隐藏所执行的 FadeOutIntro 而导致 Spine 彻底变白消失！
             if (snailObj != null)
             {
                 snailObj.SetActive(true);
                 var snailScript = snailObj.GetComponent<SnailSpineController>();
                 
-                // 直接存取 Spine 2D 动画组件，不再使用 GetComponentInParent
+                // 直接存取 Spine 2D 动画组件
                 if (snailScript != null && snailScript.skeletonAnimation != null && snailScript.skeletonAnimation.skeleton != null)
                 {
                     // Sets the skeleton alpha back to fully opaque in case an intro fade left it

@@ -27,7 +27,7 @@ public class Simple2DShadow : MonoBehaviour
     {
         mainSprite = GetComponent<SpriteRenderer>();
         
-        // 纯粹创建，不再加载任何外部图片！直接使用主图！
+        // 纯粹创建，不加载任何外部图片！直接使用主图！
         shadowObject = new GameObject("SimpleShadow");
         // Parented, so it moves with the building; the offset is in the building's local space.
         shadowObject.transform.SetParent(transform);

@@ -71,7 +71,7 @@ public class TentacleMinion : MonoBehaviour
                     spine.Skeleton.ScaleX = (targetX > 0) ? 1 : -1;
 
                     // ==========================================
-                    // 【核心修改：正式调取全局音频管理器，触发极速拍打音效】
+                    // 调取全局音频管理器，触发极速拍打音效
                     // ==========================================
                     if (AudioManager.Instance != null && sfxTentacleAttack != null)
                     {

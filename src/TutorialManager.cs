@@ -5,7 +5,7 @@ public class TutorialManager : MonoBehaviour
 {
     [Header("镜头设置")]
     public MonoBehaviour cameraFollowScript;
-    // 【新增】全局静态开关！其他脚本一查它，就知道能不能操作了！
+    // 全局静态开关！其他脚本一查它，就知道能不能操作了！
     public static bool IsInventoryLocked = true;
 
     private Vector3 initialCameraOffset;
@@ -83,7 +83,7 @@ public class TutorialManager : MonoBehaviour
         UIManager.Instance.monologueController.ShowMonologue(linesPart2, () => { part2Finished = true; });
         while (!part2Finished) yield return null;
 
-        // 【核心】独白彻底结束，解除背包封印！
+        // 独白彻底结束，解除背包封印！
         IsInventoryLocked = false;
         Debug.Log("<color=green>[教学] 独白结束，背包已解锁。</color>");
 
@@ -94,7 +94,7 @@ public class TutorialManager : MonoBehaviour
 
         BuildingFader.allowSnailFade = true;
 
-        // 🔥 1. 新增：通知 AudioManager 教程结束，开启剧本之旅
+        // 通知 AudioManager 教程结束，开启剧本之旅
         if (AudioManager.Instance != null)
         {
             AudioManager.Instance.StartGlobalPlaylist();

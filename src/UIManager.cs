@@ -32,7 +32,7 @@ public class UIManager : MonoBehaviour
         // Overwritten by any later UIManager; callers read it after Awake.
         Instance = this;
         
-        // ★核心性能补丁：强制关闭垂直同步，并锁定高刷新率
+        // 强制关闭垂直同步，并锁定高刷新率
         QualitySettings.vSyncCount = 0;
         // With vSyncCount at 0 this frame cap takes effect; under vsync Unity ignores
         // targetFrameRate.

@@ -19,7 +19,7 @@ public class VitalsWarningController : MonoBehaviour
     /// Should stay below lowHealthThreshold, or the heartbeat starts before the frame has any
     /// alpha.
     /// </summary>
-    [Tooltip("【核心】低于此百分比，开始闪烁并播放心跳")]
+    [Tooltip("低于此百分比，开始闪烁并播放心跳")]
     [Range(0f, 1f)] public float healthCriticalThreshold = 0.2f;
     public ScreenDamage healthWarning;
 
@@ -29,7 +29,7 @@ public class VitalsWarningController : MonoBehaviour
     /// <summary>
     /// Should stay below lowSanityThreshold, for the same reason as the health pair.
     /// </summary>
-    [Tooltip("【核心】低于此百分比，开始闪烁并播放耳语")]
+    [Tooltip("低于此百分比，开始闪烁并播放耳语")]
     [Range(0f, 1f)] public float sanityCriticalThreshold = 0.15f;
     public ScreenDamage sanityWarning;
 
@@ -92,7 +92,7 @@ public class VitalsWarningController : MonoBehaviour
                 
                 healthWarning.UpdateContinuousDamage(baseAlpha, triggerHeartbeat);
                 
-                // 核心：脉搏音效控制
+                // 脉搏音效控制
                 if (triggerHeartbeat && healthWarning.pulseSound != null)
                 {
                     // Checked so the clip is not restarted every frame.
