@@ -162,7 +162,7 @@ public class EnemyAI : MonoBehaviour
         // positioning there.
         if (playerTransform == null || currentState == State.Combat || agent == null) return;
 
-        // 如果蜗仔被箱子/矿井物理弹飞，导致林地代理脱离了平面，先强制复位
+        // 如果蜗仔被箱子/矿井物理弹飞，导致 NavMeshAgent 脱离了平面，先强制复位
         if (!agent.isOnNavMesh)
         {
             agent.velocity = Vector3.zero;

@@ -83,7 +83,7 @@ public class EntertainmentBuilding : InteractableBase
             return;
         }
 
-        // 将整个进入过程交给携程，以便处理小游戏等待
+        // 将整个进入过程交给协程，以便处理小游戏等待
         StartCoroutine(ProcessEntertainment(project, player, stats));
     }
 

@@ -215,7 +215,7 @@ public static class SaveManager
             if (tutorial != null) { tutorial.StopAllCoroutines(); tutorial.enabled = false; TutorialManager.IsInventoryLocked = false; }
             BuildingFader.allowSnailFade = true;
 
-            // 防止从存档进入时，螃蟹因为 UI 隐藏所执行的 FadeOutIntro 而导致 Spine 彻底变白消失！
+            // 防止从存档进入时，蜗牛因为 UI 隐藏所执行的 FadeOutIntro 而导致 Spine 彻底变白消失！
             if (snailObj != null)
             {
                 snailObj.SetActive(true);
@@ -244,7 +244,7 @@ public static class SaveManager
         // 强行修正 MapManager 的内部记录坐标，避免警报式误刷新
         if (mapManager != null) mapManager.ForceSyncPlayerGridPos(playerObj.transform.position);
 
-        // 9. 小野牛坐标回放
+        // 9. 蜗牛坐标回放
         if (snailObj != null)
         {
             CharacterController snailCC = snailObj.GetComponent<CharacterController>();
