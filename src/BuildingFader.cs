@@ -170,9 +170,9 @@ public class BuildingFader : MonoBehaviour
                         // original color.
                         globalSpriteColors[spr] = spr.color;
                         globalSpriteFadeCount[spr] = 1;
-                        var startColorSpr = spr.color;
-                        startColorSpr.a = characterFadeAlpha;
-                        spr.color = startColorSpr;
+                        var fadedColor = spr.color;
+                        fadedColor.a = characterFadeAlpha;
+                        spr.color = fadedColor;
                     }
                     else
                     {

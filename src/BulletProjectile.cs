@@ -6,9 +6,9 @@ public class BulletProjectile : MonoBehaviour
     private Transform target;
     private float damage;
 
-    public void Setup(Transform enemyTarget, float bulletDamage)
+    public void Setup(Transform targetTransform, float bulletDamage)
     {
-        target = enemyTarget;
+        target = targetTransform;
         damage = bulletDamage;
 
         // Aims half a unit above the target's pivot, the same offset Update tracks.

@@ -403,9 +403,9 @@ public class EnemyAI : MonoBehaviour
         // 发射枪弹
         if (myData.bulletPrefab != null && playerTransform != null)
         {
-            GameObject b = GameObject.Instantiate(myData.bulletPrefab, finalSpawnPos, Quaternion.Euler(90, 0, 0));
-            BulletProjectile bp = b.GetComponent<BulletProjectile>();
-            if (bp != null) bp.Setup(playerTransform, currentDamage);
+            GameObject bulletObj = GameObject.Instantiate(myData.bulletPrefab, finalSpawnPos, Quaternion.Euler(90, 0, 0));
+            BulletProjectile bullet = bulletObj.GetComponent<BulletProjectile>();
+            if (bullet != null) bullet.Setup(playerTransform, currentDamage);
         }
 
         // 物理扣血
@@ -653,9 +653,8 @@ public class EnemyAI : MonoBehaviour
 
         // 记录敌人当前位于玩家的哪一侧
         float playerSide = (transform.position.x > playerTransform.position.x) ? 1f : -1f;
-        float sideB = -playerSide;
 
-        float[] sideCandidates = { playerSide, sideB };
+        float[] sideCandidates = { playerSide, -playerSide };
 
         foreach (float side in sideCandidates)
         {

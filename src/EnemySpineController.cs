@@ -89,15 +89,15 @@ public class EnemySpineController : MonoBehaviour
         currentAnimation = attackAnim;
     }
 
-    public void SetFacing(float velocityX)
+    public void SetFacing(float directionX)
     {
         if (skeletonAnimation == null) return;
 
         // Values within 0.01 of zero leave facing unchanged so a stopped unit keeps its last
         // direction.
-        if (velocityX > 0.01f)
+        if (directionX > 0.01f)
             skeletonAnimation.Skeleton.ScaleX = 1f;
-        else if (velocityX < -0.01f)
+        else if (directionX < -0.01f)
             skeletonAnimation.Skeleton.ScaleX = -1f;
     }
 }

@@ -217,7 +217,7 @@ public class HUDController : MonoBehaviour
             if (moneyText != null) moneyText.text = playerStats.money.ToString("N0");
 
             // 3. 进度条百分比计算
-            float hPercent = (float)playerStats.currentHealth / playerStats.maxHealth;
+            float hPercent = playerStats.currentHealth / playerStats.maxHealth;
 
             float sPercent = playerStats.currentSanity / playerStats.maxSanity;
             float ePercent = (float)playerStats.currentExp / playerStats.maxExpToNextLevel;
@@ -392,7 +392,7 @@ public class HUDController : MonoBehaviour
         // 1. 血量预警判定
         if (lowHealthWarningText != null)
         {
-            float hPercent = (float)playerStats.currentHealth / playerStats.maxHealth;
+            float hPercent = playerStats.currentHealth / playerStats.maxHealth;
             // The check is inclusive: at exactly the threshold (30% by default) the warning shows.
             // Sanity uses the same threshold.
             if (hPercent <= warningThreshold)

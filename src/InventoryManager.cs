@@ -708,8 +708,8 @@ public class InventoryManager : MonoBehaviour
     private void SpawnPhysicalItem(ItemData item, bool isThrown, Vector3 targetPos)
     {
         ToggleInventory();
-        GameObject obj = Instantiate(item.entityPrefab, playerStats.transform.position, Quaternion.identity);
-        ItemEntity itemScript = obj.GetComponent<ItemEntity>();
+        GameObject itemObj = Instantiate(item.entityPrefab, playerStats.transform.position, Quaternion.identity);
+        ItemEntity itemScript = itemObj.GetComponent<ItemEntity>();
         if (itemScript != null) itemScript.Initialize(item, isThrown, targetPos);
     }
 

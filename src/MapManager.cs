@@ -260,7 +260,7 @@ public class MapManager : MonoBehaviour
         if (enemyPrefabs == null || enemyPrefabs.Length == 0) return;
         int randomIndex = Random.Range(0, enemyPrefabs.Length);
         // 地图不控制具体怪物数量，只生成一个空的怪物家AI容器
-        GameObject enemyGroupObj = Instantiate(enemyPrefabs[randomIndex], pos, Quaternion.identity, parent);
+        Instantiate(enemyPrefabs[randomIndex], pos, Quaternion.identity, parent);
     }
 
     private bool SpawnNormalNPC(Transform parent, Vector3 pos, Vector2Int gridPos)
@@ -368,8 +368,8 @@ public class MapManager : MonoBehaviour
                     {
                         Vector3 ePos = new Vector3(eData.x, eData.y, eData.z);
                         GameObject newEnemy = Instantiate(enemyPrefab, ePos, Quaternion.identity, newChunk.transform);
-                        EnemyAI script = newEnemy.GetComponent<EnemyAI>();
-                        script.currentHealth = eData.curHP;
+                        EnemyAI enemyAI = newEnemy.GetComponent<EnemyAI>();
+                        enemyAI.currentHealth = eData.curHP;
                     }
                 }
             }

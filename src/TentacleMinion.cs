@@ -67,8 +67,8 @@ public class TentacleMinion : MonoBehaviour
                 // 播放攻击动画并覆盖待机
                 if (spine != null)
                 {
-                    float targetX = playerStats.transform.position.x - transform.position.x;
-                    spine.Skeleton.ScaleX = (targetX > 0) ? 1 : -1;
+                    float toPlayerX = playerStats.transform.position.x - transform.position.x;
+                    spine.Skeleton.ScaleX = (toPlayerX > 0) ? 1 : -1;
 
                     // ==========================================
                     // 调取全局音频管理器，触发极速拍打音效
